@@ -4,6 +4,8 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build tests/VelviRa.Tests/VelviRa.Tests.csproj -nologo -v q
+FRESH=1 bash scripts/start.sh
+trap 'bash scripts/stop.sh' EXIT
 PKG="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 mkdir -p .run
 set +e
