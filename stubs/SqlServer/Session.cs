@@ -200,6 +200,8 @@ public sealed class Session : IDisposable
         if (m.StartsWith("UNIQUE constraint")) return (2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key ({tail}).", 14);
         if (m.StartsWith("NOT NULL constraint")) return (515, $"Cannot insert the value NULL into column '{tail}'; column does not allow nulls.", 16);
         if (m.Contains("Conversion failed")) return (241, m, 16);
+        if (m.Contains("Divide by zero")) return (8134, "Divide by zero error encountered.", 16);
+        if (m.EndsWith("syntax error") && m.StartsWith("near ")) return (102, $"Incorrect syntax near '{m[5..m.IndexOf(':')].Trim('"')}'.", 15);
         if (m.Contains("Must add values for the following parameters")) return (137, $"Must declare the scalar variable \"{tail}\".", 15);
         return (102, m, 15);
     }

@@ -222,6 +222,8 @@ public static class TSql
                 case K.Group:
                     Emit("(" + Tr(x.Kids, c) + ")"); continue;
                 default:
+                    if ((x.IsOp("%") || x.IsOp("/")) && i > 0 && i + 1 < n.Count)
+                    { int e = Next(n, i); Emit(x.Text + " tsql_nz(" + Tr(n.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
                     if (x.IsOp("+") && i > 0 && (Kind(n, Prev(n, i), i - 1, c) == 'T' || Kind(n, i + 1, Next(n, i), c) == 'T')) Emit("||");
                     else if (!x.IsOp(";")) Emit(x.Text);
                     continue;
@@ -381,7 +383,7 @@ public static class TSql
                 if (k.Is("CLUSTERED") || k.Is("NONCLUSTERED") || k.Is("ROWGUIDCOL")) continue;
                 if (k.Is("CONSTRAINT")) { i++; continue; }
                 if (k.Is("REFERENCES")) { while (i + 1 < d.Count && !d[i + 1].Is("NOT") && !d[i + 1].Is("NULL") && !d[i + 1].Is("DEFAULT")) i++; continue; }
-                if (k.Is("DEFAULT")) { int e = Next(d, i); sb.Append(" DEFAULT (" + Tr(d.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
+                if (k.Is("DEFAULT")) { int e = d[i + 1].IsOp("-") ? i + 2 : Next(d, i); sb.Append(" DEFAULT (" + Tr(d.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
                 if (k.Is("PRIMARY") && hasIdentity) { sb.Append(" UNIQUE"); i++; continue; }
                 sb.Append(' ').Append(k.Kind == K.Group ? "(" + Tr(k.Kids, c) + ")" : k.Kind == K.Str ? Lit(k.Text) : k.Text);
             }
