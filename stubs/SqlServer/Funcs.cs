@@ -155,8 +155,6 @@ public static class Funcs
             return start > h.Length ? 0L : (object)(long)(h.IndexOf(Text(a[0]), start - 1, StringComparison.OrdinalIgnoreCase) + 1);
         });
         F("tsql_datepart", (object[] a) => D(a[1]) is DateTime d ? DatePart((string)a[0], d, s.DateFirst) : null);
-        F("tsql_datename", (object[] a) => D(a[1]) is DateTime d ? Part((string)a[0]) switch
-        { "month" => d.ToString("MMMM", Inv), "weekday" => d.DayOfWeek.ToString(), _ => Text(DatePart((string)a[0], d, s.DateFirst)) } : null);
         F("tsql_dateadd", (object[] a) => a[1] != null && D(a[2]) is DateTime d ? Iso(DateAdd((string)a[0], L(a[1]), d)) : null);
         F("tsql_datediff", (object[] a) => D(a[1]) is DateTime x && D(a[2]) is DateTime y ? DateDiff((string)a[0], x, y) : null);
         F("tsql_nz", a => a[0] is long or double && Convert.ToDouble(a[0]) == 0 ? throw new SqlError(8134, "Divide by zero error encountered.") : a[0]);

@@ -251,7 +251,7 @@ public static class TSql
             case "LEN": return "length(rtrim(" + A(0) + "))";
             case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
             case "NEWID": return "lower(hex(randomblob(16)))";
-            case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
+            case "DATEADD": case "DATEDIFF": case "DATEPART":
                 return "tsql_" + name.ToLowerInvariant() + "(" + Lit(a[0][0].Text) + ", " + string.Join(", ", a.Skip(1).Select(x => Tr(x, c))) + ")";
             case "YEAR": case "MONTH": case "DAY": return "tsql_datepart('" + name.ToLowerInvariant() + "', " + A(0) + ")";
             default: return name + "(" + Tr(g, c) + ")";
@@ -328,7 +328,7 @@ public static class TSql
             case "CAST": return TypeKind(g[g.FindLastIndex(t => t.Is("AS")) + 1].Text);
             case "GETDATE": case "GETUTCDATE": case "DATEADD": case "SYSDATETIME": return 'D';
             case "LEFT": case "RIGHT": case "SUBSTRING": case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "REPLACE":
-            case "STR": case "CHAR": case "NCHAR": case "SPACE": case "REPLICATE": case "STUFF": case "DATENAME": case "CONCAT": return 'T';
+            case "STR": case "CHAR": case "NCHAR": case "SPACE": case "REPLICATE": case "STUFF": case "CONCAT": return 'T';
             case "ISNULL": case "COALESCE": case "MAX": case "MIN": case "NULLIF":
                 var k = Kind(a[0], 0, a[0].Count - 1, c);
                 return k == '?' && a.Count > 1 ? Kind(a[1], 0, a[1].Count - 1, c) : k;

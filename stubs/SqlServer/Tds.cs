@@ -250,12 +250,6 @@ public static class Tds
         byte t = x.Type = d[p++]; int len;
         switch (t)
         {
-            case 0x30: return (long)d[p++];
-            case 0x34: p += 2; return (long)BitConverter.ToInt16(d, p - 2);
-            case 0x38: p += 4; return (long)BitConverter.ToInt32(d, p - 4);
-            case 0x7F: p += 8; return BitConverter.ToInt64(d, p - 8);
-            case 0x32: return (long)d[p++];
-            case 0x3E: p += 8; return BitConverter.ToDouble(d, p - 8);
             case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
                 x.MaxLen = d[p++]; len = d[p++]; p += len; if (len == 0) return null;
                 var s = d.AsSpan(p - len, len);
@@ -273,18 +267,10 @@ public static class Tds
                 x.MaxLen = d[p++]; p++; x.Scale = d[p++]; len = d[p++]; p += len; if (len == 0) return null;
                 var mag = new BigInteger(d.AsSpan(p - len + 1, len - 1), isUnsigned: true);
                 return (decimal)mag / (decimal)Math.Pow(10, x.Scale) * (d[p - len] == 0 ? -1 : 1);
-            case 0x28: case 0x29: case 0x2A: case 0x2B:
-                if (t != 0x28) x.Scale = d[p++];
-                len = d[p++]; p += len; if (len == 0) return null;
-                int dl = t == 0x29 ? 0 : 3, tl = len - dl - (t == 0x2B ? 2 : 0);
-                long ticks = 0; for (int i = tl - 1; i >= 0; i--) ticks = ticks << 8 | d[p - len + i];
-                ticks *= (long)Math.Pow(10, 7 - x.Scale);
-                int days = dl == 0 ? 0 : d[p - len + tl] | d[p - len + tl + 1] << 8 | d[p - len + tl + 2] << 16;
-                return t == 0x28 ? new DateTime(1, 1, 1).AddDays(d[p - 3] | d[p - 2] << 8 | d[p - 1] << 16) : t == 0x29 ? new DateTime(1900, 1, 1).AddTicks(ticks) : new DateTime(1, 1, 1).AddDays(days).AddTicks(ticks);
-            case 0x23: case 0x63: case 0x22:
-                x.MaxLen = BitConverter.ToInt32(d, p); p += 4; if (t != 0x22) p += 5;
+            case 0x23: case 0x63:
+                x.MaxLen = BitConverter.ToInt32(d, p); p += 9;
                 len = BitConverter.ToInt32(d, p); p += 4; if (len < 0) return null; p += len;
-                return t == 0x22 ? d[(p - len)..p] : (t == 0x63 ? Encoding.Unicode : Encoding.Latin1).GetString(d, p - len, len);
+                return (t == 0x63 ? Encoding.Unicode : Encoding.Latin1).GetString(d, p - len, len);
             default:
                 x.MaxLen = BitConverter.ToUInt16(d, p); p += 2;
                 bool text = t is 0xA7 or 0xAF or 0xE7 or 0xEF; if (text) p += 5;
@@ -303,13 +289,12 @@ public static class Tds
 
     public static (CT, int) OutType(RpcParam p) => p.Type switch
     {
-        0x26 or 0x38 => (p.MaxLen == 8 ? CT.Big : CT.Int, 0), 0x7F => (CT.Big, 0), 0x68 or 0x32 => (CT.Bit, 0), 0x6D or 0x3E => (CT.Flt, 0),
-        0x6F or 0x28 or 0x2A => (CT.Dt, 0), 0x6A or 0x6C or 0x6E => (CT.Dec, p.Type == 0x6E ? 4 : p.Scale), _ => (CT.Str, 0)
+        0x26 => (p.MaxLen == 8 ? CT.Big : CT.Int, 0), 0x68 => (CT.Bit, 0), 0x6D => (CT.Flt, 0), 0x6F => (CT.Dt, 0),
+        0x6A or 0x6C or 0x6E => (CT.Dec, p.Type == 0x6E ? 4 : p.Scale), _ => (CT.Str, 0)
     };
 
     public static string SqlType(RpcParam p) => p.Type switch
     {
-        0x26 or 0x30 or 0x34 or 0x38 or 0x7F => p.MaxLen == 8 ? "BIGINT" : "INT", 0x68 or 0x32 => "BIT", 0x6D or 0x3E => "FLOAT",
-        0x6F or 0x28 or 0x2A or 0x2B => "DATETIME", 0x6A or 0x6C or 0x6E => "NUMERIC", 0xA7 or 0xAF or 0xE7 or 0xEF or 0x23 or 0x63 => "NVARCHAR", _ => ""
+        0x26 => p.MaxLen == 8 ? "BIGINT" : "INT", 0x68 => "BIT", 0x6D => "FLOAT", 0x6F => "DATETIME", 0x6A or 0x6C or 0x6E => "NUMERIC", 0xA7 or 0xAF or 0xE7 or 0xEF or 0x23 or 0x63 => "NVARCHAR", _ => ""
     };
 }
