@@ -84,7 +84,7 @@ public class CGenFunctions
         long iAmt = (long)Amount;
         
         string strAmtInWord = "";
-        // Anything above 99 crore is passed to GetWord as a group above 100, and GetWord splits it
+        // Anything above 99 crore is passed to GetWord as a group of 100 or more, and GetWord splits it
         // again into hundreds.
         if (iAmt >= 10000000)
         {
@@ -133,9 +133,8 @@ public class CGenFunctions
         string strWord = "";
         while (iAmt > 0)
         {
-            // Exactly 100 is not caught here, because the test is > 100, so it falls to the other
-            // branches.
-            if (iAmt > 100)
+            // 100 and above are split into hundreds.
+            if (iAmt >= 100)
             {
                 strWord = strWord + " " + GetWord(iAmt / 100, "Hundred");
                 iAmt = iAmt % 100;
@@ -239,7 +238,7 @@ public class CGenFunctions
                 strWord = "Thirteen";
                 break;
             case 14:
-                strWord = "Forteen";
+                strWord = "Fourteen";
                 break;
             case 15:
                 strWord = "Fifteen";
@@ -263,21 +262,22 @@ public class CGenFunctions
     }
 
     /// <summary>
-    /// Both overloads are empty and record nothing. AttendanceInOutTime1 holds the working logic.
+    /// Both mark as of the current server clock, as AttendanceInOutTime1 does.
     /// </summary>
-    public void AttendanceInOutTime(int emplCode, DateTime dtNow)
-    {
-    }
-
     public void AttendanceInOutTime(int emplCode)
     {
+        AttendanceInOutTime(emplCode, DateTime.Now);
+    }
+    public void AttendanceInOutTime1(int emplCode)
+    {
+        AttendanceInOutTime(emplCode, DateTime.Now);
     }
     /// <summary>
-    /// Marks the employee's in or out time from the current server clock, based on today's roster
+    /// Marks the employee's in or out time as of dtNow, based on today's roster
     /// shift and that shift's windows in ShiftDutyMaster. Shift 4 is handled as an overnight shift
     /// that ends on the following day.
     /// </summary>
-    public void AttendanceInOutTime1(int emplCode)
+    public void AttendanceInOutTime(int emplCode, DateTime dtNow)
     {
 
         string sqlCmd;
@@ -289,16 +289,16 @@ public class CGenFunctions
             sqlCmd = "select InTime, OutTime, MinBeforeInTime, MinAfterInTime, MinBeforeOutTime, MinAfterOutTime from ShiftDutyMaster where ShiftId=4";
             DataTable dtblSchedule = objGenFun.execute_dataset("tblShif", sqlCmd).Tables[0];
 
-            // Shift times are stored as "HH:mm" text and are combined with today's date. A value
+            // Shift times are stored as "HH:mm" text and are combined with dtNow's date. A value
             // without a colon throws.
-            DateTime dtShiftOut = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
+            DateTime dtShiftOut = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
             DateTime sOutBeginDate = dtShiftOut.Subtract(new TimeSpan(0, Convert.ToInt32(dtblSchedule.Rows[0]["MinBeforeOutTime"]), 0));
             DateTime sOutEndDate = dtShiftOut.AddMinutes(Convert.ToInt32(dtblSchedule.Rows[0]["MinAfterOutTime"]));
 
             // Both comparisons are strict, so a punch exactly on a window edge is not counted.
-            if (DateTime.Compare(DateTime.Now, sOutBeginDate) > 0 && DateTime.Compare(DateTime.Now, sOutEndDate) < 0)
+            if (DateTime.Compare(dtNow, sOutBeginDate) > 0 && DateTime.Compare(dtNow, sOutEndDate) < 0)
             {
-                WasOnNightShift(emplCode);
+                WasOnNightShift(emplCode, dtNow);
             }
 
         }
@@ -306,8 +306,8 @@ public class CGenFunctions
         sqlCmd = "SELECT Shift FROM DUTY_MASTER INNER JOIN DUTY_ROSTER ON DUTY_MASTER.DUTY_ID = DUTY_ROSTER.DUTY_ID WHERE EMP_CODE=" + emplCode.ToString() + " AND DUTY_ROSTER.STATUS=2 AND CONVERT(DATETIME,DUTY_DATE,103)='" + objGenFun.CurrentDate() + "'";
         DataTable dtblSchedule1 = objGenFun.execute_dataset("tblShift", sqlCmd).Tables[0];
 
-        // With no approved roster row for today, shift 1 is assumed.
-        int shiftID = dtblSchedule1.Rows.Count == 0 ? 1 : Convert.ToInt32(dtblSchedule1.Rows[0][0]);
+        // With no approved roster row for today, the employee's default shift is taken.
+        int shiftID = dtblSchedule1.Rows.Count == 0 ? getDefultShift(emplCode) : Convert.ToInt32(dtblSchedule1.Rows[0][0]);
 
         // A rostered shift of 0 only allows closing a night shift from yesterday. No row is
         // written for today.
@@ -316,13 +316,13 @@ public class CGenFunctions
             sqlCmd = "select InTime, OutTime, MinBeforeInTime, MinAfterInTime, MinBeforeOutTime, MinAfterOutTime from ShiftDutyMaster where ShiftId=4";
             DataTable dtblSchedule = objGenFun.execute_dataset("tblShif", sqlCmd).Tables[0];
 
-            DateTime dtShiftOut = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
+            DateTime dtShiftOut = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
             DateTime sOutBeginDate = dtShiftOut.Subtract(new TimeSpan(0, Convert.ToInt32(dtblSchedule.Rows[0]["MinBeforeOutTime"]), 0));
             DateTime sOutEndDate = dtShiftOut.AddMinutes(Convert.ToInt32(dtblSchedule.Rows[0]["MinAfterOutTime"]));
 
-            if (DateTime.Compare(DateTime.Now, sOutBeginDate) > 0 && DateTime.Compare(DateTime.Now, sOutEndDate) < 0)
+            if (DateTime.Compare(dtNow, sOutBeginDate) > 0 && DateTime.Compare(dtNow, sOutEndDate) < 0)
             {
-                WasOnNightShift(emplCode);
+                WasOnNightShift(emplCode, dtNow);
             }
             return;
         }
@@ -331,8 +331,8 @@ public class CGenFunctions
         DataTable dtblSchedule2 = objGenFun.execute_dataset("tblShif", sqlCmd).Tables[0];
 
 
-        DateTime dtShiftIn = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Convert.ToInt32(dtblSchedule2.Rows[0]["InTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule2.Rows[0]["InTime"].ToString().Split(':').GetValue(1)), 0);
-        DateTime dtShiftOut2 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, Convert.ToInt32(dtblSchedule2.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule2.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
+        DateTime dtShiftIn = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, Convert.ToInt32(dtblSchedule2.Rows[0]["InTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule2.Rows[0]["InTime"].ToString().Split(':').GetValue(1)), 0);
+        DateTime dtShiftOut2 = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, Convert.ToInt32(dtblSchedule2.Rows[0]["OutTime"].ToString().Split(':').GetValue(0)), Convert.ToInt32(dtblSchedule2.Rows[0]["OutTime"].ToString().Split(':').GetValue(1)), 0);
         DateTime sInBeginDate = dtShiftIn.Subtract(new TimeSpan(0, Convert.ToInt32(dtblSchedule2.Rows[0]["MinBeforeInTime"]), 0));
         DateTime sInEndDate = dtShiftIn.AddMinutes(Convert.ToInt32(dtblSchedule2.Rows[0]["MinAfterInTime"]));
         DateTime sOutBeginDate2 = dtShiftOut2.Subtract(new TimeSpan(0, Convert.ToInt32(dtblSchedule2.Rows[0]["MinBeforeOutTime"]), 0));
@@ -346,18 +346,18 @@ public class CGenFunctions
         {
             // The in window is checked before the out window. If the two windows overlap, a first
             // punch in the overlap is always recorded as in.
-            if (DateTime.Compare(DateTime.Now, sInBeginDate) > 0 && DateTime.Compare(DateTime.Now, sInEndDate) < 0)
+            if (DateTime.Compare(dtNow, sInBeginDate) > 0 && DateTime.Compare(dtNow, sInEndDate) < 0)
             {
-                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, InTime, InTimeMarkedAt) VALUES(" + emplCode.ToString() + ", " + shiftID.ToString() + ", GETDATE(),'" + objGenFun.CurrentTime() + "', GETDATE())";
+                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, InTime, InTimeMarkedAt) VALUES(" + emplCode.ToString() + ", " + shiftID.ToString() + ", GETDATE(),'" + dtNow.ToString("hh:mm tt") + "', GETDATE())";
             }
-            else if (DateTime.Compare(DateTime.Now, sOutBeginDate2) > 0 && DateTime.Compare(DateTime.Now, sOutEndDate2) < 0 && WasOnNightShift(emplCode) != 1)
+            else if (DateTime.Compare(dtNow, sOutBeginDate2) > 0 && DateTime.Compare(dtNow, sOutEndDate2) < 0 && WasOnNightShift(emplCode, dtNow) != 1)
             {
-                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, OutTime, OutTimeMarkedAt) VALUES(" + emplCode.ToString() + ", " + shiftID.ToString() + ", GETDATE(),'" + objGenFun.CurrentTime() + "', GETDATE())";
+                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, OutTime, OutTimeMarkedAt) VALUES(" + emplCode.ToString() + ", " + shiftID.ToString() + ", GETDATE(),'" + dtNow.ToString("hh:mm tt") + "', GETDATE())";
             }
         }
-        else if (dtblEmployee.Rows[0]["OutTimeMarkedBy"].ToString() == "" && DateTime.Compare(DateTime.Now, sOutBeginDate2) > 0 && DateTime.Compare(DateTime.Now, sOutEndDate2) < 0)
+        else if (dtblEmployee.Rows[0]["OutTimeMarkedBy"].ToString() == "" && DateTime.Compare(dtNow, sOutBeginDate2) > 0 && DateTime.Compare(dtNow, sOutEndDate2) < 0)
         {
-            sqlCmd = "update AttendanceRegister set OutTime='" + objGenFun.CurrentTime() + "', OutTimeMarkedAt=GETDATE() where EmplCode=" + emplCode.ToString() + " AND convert(varchar,DutyDate,103)='" + objGenFun.CurrentDate() + "'";
+            sqlCmd = "update AttendanceRegister set OutTime='" + dtNow.ToString("hh:mm tt") + "', OutTimeMarkedAt=GETDATE() where EmplCode=" + emplCode.ToString() + " AND convert(varchar,DutyDate,103)='" + objGenFun.CurrentDate() + "'";
         }
 
         // If none of the branches matched, sqlCmd still holds the shift SELECT text, and running
@@ -395,7 +395,7 @@ public class CGenFunctions
     /// Returns the affected-row count from closing or creating yesterday's shift-4 row. If neither
     /// applies, it re-runs the roster SELECT instead.
     /// </summary>
-    int WasOnNightShift(int emplCode)
+    int WasOnNightShift(int emplCode, DateTime dtNow)
     {
         string yesterday;
         string sqlCmd;
@@ -405,7 +405,7 @@ public class CGenFunctions
         AttCount = objGenFun.execute_scalar(sqlCmd);
         if (AttCount > 0)
         {
-            sqlCmd = "update AttendanceRegister set OutTime='" + objGenFun.CurrentTime() + "', OutTimeMarkedAt= GETDATE() where EmplCode=" + emplCode.ToString() + " AND convert(varchar,DutyDate,103)='" + yesterday + "' and shiftID=4";
+            sqlCmd = "update AttendanceRegister set OutTime='" + dtNow.ToString("hh:mm tt") + "', OutTimeMarkedAt= GETDATE() where EmplCode=" + emplCode.ToString() + " AND convert(varchar,DutyDate,103)='" + yesterday + "' and shiftID=4";
         }
         else
         {
@@ -414,7 +414,7 @@ public class CGenFunctions
             {
                 // The duty date is written as dd/MM/yyyy text, so the server must read it as
                 // day-first.
-                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, OutTime, OutTimeMarkedAt) VALUES(" + emplCode.ToString() + ",4 , '" + yesterday + "','" + objGenFun.CurrentTime() + "', GETDATE())";
+                sqlCmd = "insert into AttendanceRegister(EmplCode, ShiftID, DutyDate, OutTime, OutTimeMarkedAt) VALUES(" + emplCode.ToString() + ",4 , '" + yesterday + "','" + dtNow.ToString("hh:mm tt") + "', GETDATE())";
             }
         }
         return objGenFun.execute_non_query(sqlCmd);
@@ -544,7 +544,7 @@ public class CGenFunctions
     }
 
     /// <summary>
-    /// When no grade row exists, the SQL text itself is trimmed and returned instead of a grade.
+    /// When no grade row exists, an empty string is returned.
     /// </summary>
     public string getEmpGrade(string strDesig)
     {
@@ -554,7 +554,7 @@ public class CGenFunctions
         {
             strGrade = dr[0].ToString();
         }
-        return strGrade.Trim();
+        return dr.HasRows ? strGrade.Trim() : string.Empty;
     }
 
     public string getDeptNameOnly(int DeptID)
