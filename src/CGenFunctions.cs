@@ -605,9 +605,8 @@ public class CGenFunctions
     {
         string strgender = "SELECT INITIAL FROM EMP_MASTER WHERE EMP_ID=" + empID.ToString();
         dr = objGenFun.dtrBindData(strgender);
-        if (dr.HasRows)
+        if (dr.Read() && dr[0].ToString() != "")
         {
-            dr.Read();
             return dr[0].ToString();
         }
         strgender = "SELECT POST FROM EMP_POST WHERE POST_ID=(SELECT POST_ID FROM DESIGNATION_MASTER WHERE DESIG_ID=(SELECT DESIG_ID FROM EMP_MASTER WHERE EMP_ID=" + empID.ToString() + "))";
