@@ -18,7 +18,8 @@ CREATE TABLE STUDENT_EXAM_INS (
 GO
 -- Staff; EXAM_UP_BY of the exam tables holds an EMP_ID (the admin's ADMIN_ID).
 CREATE TABLE EMP_MASTER (
-    EMP_ID INT PRIMARY KEY, EMP_NAME VARCHAR(100) NOT NULL
+    EMP_ID INT PRIMARY KEY, EMP_NAME VARCHAR(100) NOT NULL,
+    DESIG_ID VARCHAR(10), DEPT_ID INT, INITIAL VARCHAR(10), SEX CHAR(1)
 )
 GO
 -- Yearly and marks-sheet exams: one row per exam, its results in the course's table.
