@@ -173,23 +173,46 @@ namespace VelviRa.Tests
             Assert.AreEqual("", gen.getPageName("/site/Other8799.aspx", "x", 0));
         }
 
+        /// <summary>
+        /// Runs a System.Web call in a domain of its own and returns what it stored as "result": once
+        /// HttpRuntime is touched, it serves the process's config as a web site's (without conStr),
+        /// and Response.Redirect outside a host needs the application's paths.
+        /// </summary>
+        static object InOwnDomain(CrossAppDomainDelegate call)
+        {
+            AppDomain dom = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                dom.SetData(".appVPath", "/");
+                dom.SetData(".appPath", TestContext.CurrentContext.TestDirectory);
+                dom.DoCallBack(call);
+                return dom.GetData("result");
+            }
+            finally { AppDomain.Unload(dom); }
+        }
+
         [Test]
         public void SetPagerButtonStates_OnTheLastPage()
+        {
+            Assert.AreEqual("True True False False|1 2 3|3", InOwnDomain(LastOfThreePages));
+        }
+
+        /// <summary>buttons First Previous Next Last enabled | page list | selected page</summary>
+        static void LastOfThreePages()
         {
             var grid = new GridView { AllowPaging = true, PageSize = 2, PageIndex = 2, DataSource = new[] { 1, 2, 3, 4, 5 } };
             grid.DataBind();
             var row = new GridViewRow(0, 0, DataControlRowType.Pager, DataControlRowState.Normal);
             var cell = new TableCell();
             row.Cells.Add(cell);
-            foreach (string id in new[] { "btnFirst", "btnPrevious", "btnNext", "btnLast" })
+            string[] ids = { "btnFirst", "btnPrevious", "btnNext", "btnLast" };
+            foreach (string id in ids)
                 cell.Controls.Add(new ImageButton { ID = id });
             var list = new DropDownList { ID = "ddlPageSelector" };
             cell.Controls.Add(list);
             CGenFunctions.SetPagerButtonStates(grid, row, null);
-            Assert.AreEqual("True True False False", string.Join(" ", new[] { "btnFirst", "btnPrevious", "btnNext", "btnLast" }
-                .Select(id => ((ImageButton)row.FindControl(id)).Enabled)));
-            Assert.AreEqual("1 2 3", string.Join(" ", list.Items.Cast<ListItem>().Select(i => i.Text)));
-            Assert.AreEqual("3", list.SelectedValue);
+            AppDomain.CurrentDomain.SetData("result", string.Join(" ", ids.Select(id => ((ImageButton)row.FindControl(id)).Enabled)) + "|"
+                + string.Join(" ", list.Items.Cast<ListItem>().Select(i => i.Text)) + "|" + list.SelectedValue);
         }
 
         [Test]
@@ -206,24 +229,21 @@ namespace VelviRa.Tests
         [Test]
         public void GotoRequestPage_RedirectsOnceToTheStoredUrl()
         {
-            // outside a host, Response.Redirect finds the application (for its config) only by these
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", TestContext.CurrentContext.TestDirectory);
+            Assert.AreEqual("|/Admin/Report.aspx|", InOwnDomain(GotoRequestPageTwice));
+        }
+
+        /// <summary>no stored URL, then one: "redirect location|session value" after each</summary>
+        static void GotoRequestPageTwice()
+        {
             var ctx = new HttpContext(new HttpRequest("", "http://127.0.0.1/x.aspx", ""), new HttpResponse(new StringWriter()));
             SessionStateUtility.AddHttpSessionStateToContext(ctx, new HttpSessionStateContainer("s8", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current = ctx;
-            try
-            {
-                gen.GotoRequestPage();
-                Assert.AreEqual("", ctx.Session["rUrl"]);
-                Assert.IsNull(ctx.Response.RedirectLocation);
-                ctx.Session["rUrl"] = "/Admin/Report.aspx";
-                gen.GotoRequestPage();
-                Assert.AreEqual("/Admin/Report.aspx", ctx.Response.RedirectLocation);
-                Assert.AreEqual("", ctx.Session["rUrl"]);
-            }
-            finally { HttpContext.Current = null; }
+            new CGenFunctions().GotoRequestPage();
+            string result = ctx.Response.RedirectLocation + "|" + ctx.Session["rUrl"];
+            ctx.Session["rUrl"] = "/Admin/Report.aspx";
+            new CGenFunctions().GotoRequestPage();
+            AppDomain.CurrentDomain.SetData("result", result + ctx.Response.RedirectLocation + "|" + ctx.Session["rUrl"]);
         }
 
         [Test]
