@@ -10,7 +10,7 @@ PKG="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 mkdir -p .run
 set +e
 mono "$PKG/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" tests/VelviRa.Tests/bin/VelviRa.Tests.dll \
-    --noresult=false --result=.run/TestResult.xml --work=.run "$@"
+    --result=.run/TestResult.xml "$@"
 rc=$?
 set -e
 exit $rc

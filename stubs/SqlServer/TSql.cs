@@ -187,18 +187,23 @@ public static class TSql
                     if (x.Kind == K.Quoted) { Emit("\"" + x.Text + "\""); continue; }
                     if (x.Is("SELECT"))
                     {
-                        Emit("SELECT"); int j = i + 1;
+                        Emit("SELECT"); int j = i + 1; string distinctAs = null;
                         if (j < n.Count && (n[j].Is("DISTINCT") || n[j].Is("ALL")))
                         {
                             Emit(n[j].Up); j++;
                             if (j < n.Count && n[j].Kind == K.Group && n[j].Kids.All(k => k.Kind is K.Word or K.Quoted || k.IsOp(".")))
-                            { var g = n[j].Kids; n.RemoveAt(j); n.InsertRange(j, g); }
+                            {
+                                var g = n[j].Kids; n.RemoveAt(j); n.InsertRange(j, g);
+                                // DISTINCT(t.col) is named col, so ORDER BY col finds it as SQL Server does
+                                if (g.Count > 1 && (j + g.Count >= n.Count || n[j + g.Count].IsOp(","))) distinctAs = g[g.Count - 1].Text;
+                            }
                         }
                         if (j < n.Count && n[j].Is("TOP")) { limit = n[j + 1].Kind == K.Group ? Tr(n[j + 1].Kids, c) : n[j + 1].Text; j += 2; if (j < n.Count && n[j].Is("PERCENT")) j++; }
                         int e = SelectListEnd(n, j);
                         var items = Split(n, j, e).Select(it =>
                             it.Count > 2 && it[0].Kind is K.Word or K.Quoted && it[1].IsOp("=")
-                                ? Tr(it.GetRange(2, it.Count - 2), c) + " AS \"" + it[0].Text + "\"" : Tr(it, c));
+                                ? Tr(it.GetRange(2, it.Count - 2), c) + " AS \"" + it[0].Text + "\"" : Tr(it, c)).ToList();
+                        if (distinctAs != null) items[0] += " AS \"" + distinctAs + "\"";
                         Emit(string.Join(", ", items)); i = e - 1; continue;
                     }
                     if (x.Is("WITH") && next?.Kind == K.Group && next.Kids.Any(k => k.Is("NOLOCK"))) { i++; continue; }
