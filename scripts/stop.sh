@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stops what scripts/start.sh started.
 cd "$(dirname "$0")/../.run" 2>/dev/null || exit 0
-for f in nginx sqlserver fastcgi; do
+for f in nginx sqlserver webservices fastcgi; do
     [ -f $f.pid ] && kill $(cat $f.pid) 2>/dev/null
     rm -f $f.pid
 done

@@ -38,7 +38,7 @@ namespace VelviRa
         [System.Web.Services.WebMethod]
         public static string VerifyCaptcha(string response)
         {
-            string url = "https://www.google.com/recaptcha/api/siteverify?secret=" + ReCaptcha_Secret + "&response=" + response;
+            string url = ConfigurationManager.AppSettings["reCaptchaVerifyUrl"] + "?secret=" + ReCaptcha_Secret + "&response=" + response;
             return new System.Net.WebClient().DownloadString(url);
         }
 
