@@ -7,15 +7,30 @@
 </head>
 <body>
     <form id="form1" runat="server">
-        <asp:ScriptManager ID="ScriptManager1" runat="server" />
+        <asp:ScriptManager ID="ScriptManager1" runat="server" EnablePageMethods="true" />
         <h1>Examination Results</h1>
         <div id="divcgpa" runat="server">
             Course: <asp:DropDownList ID="ddlcourse" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ddlcourse_SelectedIndexChanged" />
             Registration No: <asp:TextBox ID="txtRegNo" runat="server" />
             <asp:TextBox ID="txtCaptcha" runat="server" />
+            <div class="g-recaptcha" data-sitekey="<%= ReCaptcha_Key %>"></div>
+            <script src="<%= System.Configuration.ConfigurationManager.AppSettings["reCaptchaScriptUrl"] %>"></script>
             <asp:Label ID="lbCaptchErr" runat="server" />
-            <button id="btnresult" runat="server" onserverclick="btnresult_ServerClick">View Result</button>
-            <button id="btnshow" runat="server" onserverclick="btnshow_ServerClick">View Result</button>
+            <button id="btnresult" runat="server" onclick="return captchaThen(this);" onserverclick="btnresult_ServerClick">View Result</button>
+            <button id="btnshow" runat="server" onclick="return captchaThen(this);" onserverclick="btnshow_ServerClick">View Result</button>
+            <script>
+                // the buttons post back only once VerifyCaptcha has answered success for the widget's token
+                function captchaThen(btn) {
+                    var fail = function () {
+                        document.getElementById('<%= lbCaptchErr.ClientID %>').innerHTML = 'Please tick the box: I am not a robot.';
+                        grecaptcha.reset();
+                    };
+                    PageMethods.VerifyCaptcha(grecaptcha.getResponse(), function (r) {
+                        if (JSON.parse(r).success) __doPostBack(btn.id, ''); else fail();
+                    }, fail);
+                    return false;
+                }
+            </script>
         </div>
 
         <div id="divExam" runat="server">
