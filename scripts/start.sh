@@ -13,7 +13,7 @@ dotnet build src/VelviRa/VelviRa.csproj -nologo -v q > "$RUN/build.log" || { cat
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v q -o "$RUN/SqlServer" > "$RUN/build.log" || { cat "$RUN/build.log"; exit 1; }
 dotnet build stubs/WebServices/WebServices.csproj -nologo -v q -o "$RUN/WebServices" > "$RUN/build.log" || { cat "$RUN/build.log"; exit 1; }
 SECRET=$(sed -n 's/.*key="reCaptchaSecretKey" value="\([^"]*\)".*/\1/p' src/VelviRa/Web.config)
-[ "$FRESH" = "1" ] && rm -f "$RUN/velvira.db"
+[ "$FRESH" = "1" ] && rm -f "$RUN"/velvira.db*
 
 cd "$RUN"
 nohup dotnet SqlServer/SqlServer.dll 14330 "$RUN/velvira.db" "$ROOT/db/VelviRa.sql" > sqlserver.log 2>&1 &
