@@ -27,7 +27,7 @@ namespace VelviRa.Admin
             {
                 if (Convert.ToString(Session["ADMIN_ID"]) == "")
                 {
-                    Response.Redirect("../Admin/Adminlogin.aspx", false);
+                    Response.Redirect("../Admin/AdminLogin.aspx", false);
 
                 }
 
@@ -89,8 +89,8 @@ namespace VelviRa.Admin
                     + " INNER JOIN EMP_MASTER ON EMP_MASTER.EMP_ID = STUDENT_EXAM_SUB_MASTER.EXAM_UP_BY"
                     + " WHERE EXAM_ID = '" + SqlText(v) + "'";
                 dts = objgen.execute_dataset("STUDENT_EXAM_SUB_MASTER", strsql).Tables[0];
-                ViewState["dsname"] = dsn;
                 dsn = objgen.execute_dataset("STUDENT_EXAM_SUB_MASTER", strsql);
+                ViewState["dsname"] = dsn;
 
                 lbexname.Text = dts.Rows[0]["EXAM_NAME"].ToString();
                 lbexdetail.Text = "Course: " + dts.Rows[0]["CNAME"].ToString() + ", Semester: " + dts.Rows[0]["EXAM_SEM"].ToString() + ", Uploaded By: " + dts.Rows[0]["UP_BY"].ToString() + ", Dated On: " + dts.Rows[0]["EXA_UP_DT"].ToString();
@@ -120,8 +120,8 @@ namespace VelviRa.Admin
                      + " INNER JOIN EMP_MASTER ON EMP_MASTER.EMP_ID = STUDENT_EXAM_MASTER.EXAM_UP_BY "
                      + " WHERE EXAM_ID = '" + SqlText(Session["EXAM_ID"].ToString().Trim()) + "'";
                 dts = objgen.execute_dataset("STUDENT_EXAM_MASTER", strsql).Tables[0];
-                ViewState["dsname"] = dsn;
                 dsn = objgen.execute_dataset("STUDENT_EXAM_MASTER", strsql);
+                ViewState["dsname"] = dsn;
 
                 lbexname.Text = dts.Rows[0]["EXAM_NAME"].ToString();
                 lbexdetail.Text = "Institute: " + dts.Rows[0]["INSTNAME"].ToString() + ", Course: " + dts.Rows[0]["CNAME"].ToString() + ", Batch: " + dts.Rows[0]["BNAME"].ToString() + ", Examination Year: " + dts.Rows[0]["EXAM_YEAR"].ToString() + ", Uploaded By: " + dts.Rows[0]["UP_BY"].ToString() + ", Dated On: " + dts.Rows[0]["EXA_UP_DT"].ToString();
@@ -325,7 +325,7 @@ namespace VelviRa.Admin
         {
             DataSet excelDataSet = ((DataSet)ViewState["ds"]);
             DataSet excelname = ((DataSet)ViewState["dsname"]);
-            string fname = excelname.Tables[0].Rows[0]["EXAM_NAME"].ToString().Replace("/", "_").Replace(";", "_").Replace(":", "_").Replace(" ", "_") + "_" + excelname.Tables[0].Rows[0]["CNAME"].ToString().Replace("/", "_") + excelname.Tables[0].Rows[0]["EXAM_YEAR"].ToString();
+            string fname = excelname.Tables[0].Rows[0]["EXAM_NAME"].ToString().Replace("/", "_").Replace(";", "_").Replace(":", "_").Replace(" ", "_") + "_" + excelname.Tables[0].Rows[0]["CNAME"].ToString().Replace("/", "_") + (excelname.Tables[0].Columns.Contains("EXAM_YEAR") ? excelname.Tables[0].Rows[0]["EXAM_YEAR"].ToString() : "");
             if (excelDataSet.Tables[0].Rows.Count > 0)
             {
                 GridViewExportUtil.ExportFromDs(fname.ToString() + ".xls", excelDataSet);
