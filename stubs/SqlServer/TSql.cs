@@ -222,6 +222,8 @@ public static class TSql
                 case K.Group:
                     Emit("(" + Tr(x.Kids, c) + ")"); continue;
                 default:
+                    if ((x.IsOp("%") || x.IsOp("/")) && i > 0 && i + 1 < n.Count)
+                    { int e = Next(n, i); Emit(x.Text + " tsql_nz(" + Tr(n.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
                     if (x.IsOp("+") && i > 0 && (Kind(n, Prev(n, i), i - 1, c) == 'T' || Kind(n, i + 1, Next(n, i), c) == 'T')) Emit("||");
                     else if (!x.IsOp(";")) Emit(x.Text);
                     continue;
@@ -249,7 +251,7 @@ public static class TSql
             case "LEN": return "length(rtrim(" + A(0) + "))";
             case "SCOPE_IDENTITY": case "IDENT_CURRENT": return "last_insert_rowid()";
             case "NEWID": return "lower(hex(randomblob(16)))";
-            case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
+            case "DATEADD": case "DATEDIFF": case "DATEPART":
                 return "tsql_" + name.ToLowerInvariant() + "(" + Lit(a[0][0].Text) + ", " + string.Join(", ", a.Skip(1).Select(x => Tr(x, c))) + ")";
             case "YEAR": case "MONTH": case "DAY": return "tsql_datepart('" + name.ToLowerInvariant() + "', " + A(0) + ")";
             default: return name + "(" + Tr(g, c) + ")";
@@ -326,7 +328,7 @@ public static class TSql
             case "CAST": return TypeKind(g[g.FindLastIndex(t => t.Is("AS")) + 1].Text);
             case "GETDATE": case "GETUTCDATE": case "DATEADD": case "SYSDATETIME": return 'D';
             case "LEFT": case "RIGHT": case "SUBSTRING": case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "REPLACE":
-            case "STR": case "CHAR": case "NCHAR": case "SPACE": case "REPLICATE": case "STUFF": case "DATENAME": case "CONCAT": return 'T';
+            case "STR": case "CHAR": case "NCHAR": case "SPACE": case "REPLICATE": case "STUFF": case "CONCAT": return 'T';
             case "ISNULL": case "COALESCE": case "MAX": case "MIN": case "NULLIF":
                 var k = Kind(a[0], 0, a[0].Count - 1, c);
                 return k == '?' && a.Count > 1 ? Kind(a[1], 0, a[1].Count - 1, c) : k;
@@ -381,7 +383,7 @@ public static class TSql
                 if (k.Is("CLUSTERED") || k.Is("NONCLUSTERED") || k.Is("ROWGUIDCOL")) continue;
                 if (k.Is("CONSTRAINT")) { i++; continue; }
                 if (k.Is("REFERENCES")) { while (i + 1 < d.Count && !d[i + 1].Is("NOT") && !d[i + 1].Is("NULL") && !d[i + 1].Is("DEFAULT")) i++; continue; }
-                if (k.Is("DEFAULT")) { int e = Next(d, i); sb.Append(" DEFAULT (" + Tr(d.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
+                if (k.Is("DEFAULT")) { int e = d[i + 1].IsOp("-") ? i + 2 : Next(d, i); sb.Append(" DEFAULT (" + Tr(d.GetRange(i + 1, e - i), c) + ")"); i = e; continue; }
                 if (k.Is("PRIMARY") && hasIdentity) { sb.Append(" UNIQUE"); i++; continue; }
                 sb.Append(' ').Append(k.Kind == K.Group ? "(" + Tr(k.Kids, c) + ")" : k.Kind == K.Str ? Lit(k.Text) : k.Text);
             }
