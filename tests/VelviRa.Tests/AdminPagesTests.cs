@@ -5,15 +5,6 @@ using NUnit.Framework;
 
 namespace VelviRa.Tests
 {
-    /// <summary>Under Mono, System.Web once used in the test process (HttpUtility, web controls) swaps the
-    /// configuration system and conStr is no longer found: Db reads it before any test runs.</summary>
-    [SetUpFixture]
-    public class ReadConStrFirst
-    {
-        [OneTimeSetUp]
-        public void Read() { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Db).TypeHandle); }
-    }
-
     /// <summary>The administration pages (Admin/) over HTTP, as an administrator uses them.</summary>
     [TestFixture]
     public class AdminPagesTests

@@ -33,10 +33,10 @@ namespace VelviRa.Tests
         {
             var values = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                values[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
+                values[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
             values["__EVENTTARGET"] = eventTarget ?? "";
             foreach (var f in fields) values[f.Key] = f.Value;
-            string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
             var req = WebRequest.CreateHttp(new Uri(new Uri(Url), action));
             req.Method = "POST";
             if (files == null)
@@ -91,7 +91,7 @@ namespace VelviRa.Tests
         {
             var sb = new StringBuilder();
             foreach (var v in values)
-                sb.Append(sb.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(v.Key)).Append('=').Append(HttpUtility.UrlEncode(v.Value));
+                sb.Append(sb.Length == 0 ? "" : "&").Append(WebUtility.UrlEncode(v.Key)).Append('=').Append(WebUtility.UrlEncode(v.Value));
             return sb.ToString();
         }
 
