@@ -25,7 +25,7 @@ echo $! > fastcgi.pid
 nohup nginx -p "$RUN" -c "$ROOT/conf/nginx.conf" > nginx.log 2>&1 &
 
 for i in $(seq 1 120); do
-    if curl -s -o /dev/null -m 60 http://127.0.0.1:8080/Default.aspx; then
+    if curl -sf -o /dev/null -m 60 http://127.0.0.1:8080/Default.aspx; then
         echo "VelviRa is at http://127.0.0.1:8080/Default.aspx"
         exit 0
     fi

@@ -81,7 +81,7 @@ namespace VelviRa.Tests
                     FileAssert.Exists(Path.Combine(dir, s + ".htm"));
                 }
 
-                b.PostBack(M + "btnsub", F(M + "ddlExam", id, M + "ddlCourse", "C03", M + "ddlsynum", "3"), F("flpsub", Path.Combine(tmp, "notes.txt")));
+                b.PostBack(M + "btnsub", F(M + "ddlExam", id, M + "ddlCourse", "C03", M + "ddlsynum", "3"), F("flpsub", Path.Combine(tmp, "notes.txt"), "flpsub2", Path.Combine(tmp, "Anatomy.htm")));
                 StringAssert.Contains("invalid file format", b.Html);
                 Assert.AreEqual(0, Db.Scalar("SELECT COUNT(*) FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID = @p0 AND SEM = '3'", id));
             }

@@ -75,7 +75,7 @@ namespace VelviRa.Admin
                             string extension = Path.GetExtension(postedfile.FileName);
                             if (extension == ".htm" || extension == ".html")
                             {
-                                value = 0;
+                                continue;
                             }
                             else
                             {
