@@ -1183,7 +1183,7 @@ public class CGenFunctions
         SqlCommand cmd;
         try
         {
-            System.Net.WebRequest req = System.Net.WebRequest.Create("http://bulksms.mysmsmantra.com:8080/WebSMS/SMSAPI.jsp?username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&sendername=YOUR_SENDER_ID&mobileno=91" + SMS_MOBILENO + "&message='" + SMS_CONTENT + "'");
+            System.Net.WebRequest req = System.Net.WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["smsGatewayUrl"] + "&mobileno=91" + SMS_MOBILENO + "&message='" + SMS_CONTENT + "'");
             System.Net.HttpWebResponse resp = (System.Net.HttpWebResponse)req.GetResponse();
             System.IO.Stream dataStream = resp.GetResponseStream();
             System.IO.StreamReader sr = new System.IO.StreamReader(dataStream);

@@ -146,7 +146,7 @@ public class UserMaster
 
     public void CreateUserName(int empCode, string username, string password, string secQ, string secA)
     {
-        SqlConnection conn = new SqlConnection(ConfigurationManager.AppSettings["conStr"]);
+        SqlConnection conn = new SqlConnection(_connStr);
         SqlCommand cmd = new SqlCommand("sp_User_ID_Create", conn);
         conn.Open();
         cmd.CommandType = CommandType.StoredProcedure;
@@ -161,7 +161,7 @@ public class UserMaster
 
     public void AddRemoveRights(int PageID, int RoleId)
     {
-        SqlConnection conn = new SqlConnection(ConfigurationManager.AppSettings["conStr"]);
+        SqlConnection conn = new SqlConnection(_connStr);
         SqlCommand cmd = new SqlCommand("sp_UserRights_AddDelete", conn);
         conn.Open();
         cmd.CommandType = CommandType.StoredProcedure;
@@ -173,7 +173,7 @@ public class UserMaster
 
     public void RemoveRights(int PageID, int RoleId)
     {
-        SqlConnection conn = new SqlConnection(ConfigurationManager.AppSettings["conStr"]);
+        SqlConnection conn = new SqlConnection(_connStr);
         SqlCommand cmd = new SqlCommand("sp_UserRights_Delete", conn);
         conn.Open();
         cmd.CommandType = CommandType.StoredProcedure;
@@ -185,7 +185,7 @@ public class UserMaster
 
     public void AddEmployeeRole(int RoleID, int EmplCode, string AssignBy, string Remark)
     {
-        SqlConnection conn = new SqlConnection(ConfigurationManager.AppSettings["conStr"]);
+        SqlConnection conn = new SqlConnection(_connStr);
         SqlCommand cmd = new SqlCommand("sp_EmpRoleInsert", conn);
         conn.Open();
         cmd.CommandType = CommandType.StoredProcedure;
