@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
+using System.Web.Script.Serialization;
 using NUnit.Framework;
 
 namespace VelviRa.Tests
@@ -158,8 +162,10 @@ namespace VelviRa.Tests
             var t = Db.Table("SELECT SMS_CONTENT, SMS_MOBILENO, SMS_STATUS FROM SMS_MASTER WHERE SMS_ID = @p0", id);
             Assert.AreEqual(text, t.Rows[0]["SMS_CONTENT"]);
             Assert.AreEqual("9800011122", t.Rows[0]["SMS_MOBILENO"]);
-            Assert.IsNotEmpty((string)t.Rows[0]["SMS_STATUS"]);
-            Assert.That(new System.Net.WebClient().DownloadString(ConfigurationManager.AppSettings["smsMessagesUrl"]), Does.Contain(text));
+            string json = new WebClient().DownloadString(new Uri(new Uri(ConfigurationManager.AppSettings["smsGatewayUrl"]), "/WebSMS/sent"));
+            var got = new JavaScriptSerializer().Deserialize<List<Dictionary<string, string>>>(json).Single(m => m["message"].Contains(text));
+            Assert.AreEqual("919800011122", got["mobileno"]);
+            Assert.AreEqual(got["id"], t.Rows[0]["SMS_STATUS"]);
         }
 
         [Test]
