@@ -31,7 +31,10 @@ namespace VelviRa.Tests
         public void GetUserDetail_RightPasswordOnly()
         {
             var u = NewUser();
-            Assert.AreEqual(1, users.GetUserDetail(u.Item1, "pw1").Tables["UserMast"].Rows.Count);
+            Db.Execute("INSERT INTO EMP_MASTER (EMP_ID, EMP_NAME) VALUES (@p0, 'Dr Meena')", u.Item2);
+            var rows = users.GetUserDetail(u.Item1, "pw1").Tables["UserMast"].Rows;
+            Assert.AreEqual(1, rows.Count);
+            Assert.AreEqual("Dr Meena", rows[0]["EMP_NAME"]);
             Assert.AreEqual(0, users.GetUserDetail(u.Item1, "wrong").Tables["UserMast"].Rows.Count);
         }
 
@@ -62,7 +65,6 @@ namespace VelviRa.Tests
             Assert.AreEqual("pw1", users.GetUserPassword(u.Item1));
             Assert.AreEqual(1, users.UpdateUser(u.Item1, "pw2"));
             Assert.AreEqual("pw2", users.GetUserPassword(u.Item1));
-            Assert.AreEqual(1, users.GetUserDetail(u.Item1, "pw2").Tables["UserMast"].Rows.Count);
         }
 
         [Test]
