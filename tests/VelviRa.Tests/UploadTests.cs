@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Text.RegularExpressions;
+using NUnit.Framework;
+
+namespace VelviRa.Tests
+{
+    /// <summary>Subject-wise result sheet upload (Admin/PubSemResult.aspx) over HTTP, as an administrator.</summary>
+    [TestFixture]
+    public class UploadTests
+    {
+        static readonly string Dir = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..");
+
+        /// <summary>the form name of a control whose id ends in id, as the page renders it</summary>
+        static string Name(Browser b, string id)
+        {
+            var m = Regex.Match(b.Html, "[\"']((?:[\\w$]*\\$)?" + id + ")[\"']");
+            Assert.IsTrue(m.Success, id + " not on " + b.Url);
+            return m.Groups[1].Value;
+        }
+
+        static Browser LogIn()
+        {
+            var b = new Browser();
+            b.Get("Admin/AdminLogin.aspx");
+            b.PostBack(Name(b, "btnlogin"), new Dictionary<string, string> { { Name(b, "txtuser"), "admin" }, { Name(b, "txtpass"), "admin" } });
+            return b;
+        }
+
+        /// <summary>a one-sheet .xlsx of inline-text cells, written part by part</summary>
+        static string Workbook(string file, string[][] rows)
+        {
+            const string P = "http://schemas.openxmlformats.org/package/2006/", R = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+            var cells = new StringBuilder();
+            foreach (var row in rows)
+                cells.Append("<row><c t=\"inlineStr\"><is><t>").Append(string.Join("</t></is></c><c t=\"inlineStr\"><is><t>", row)).Append("</t></is></c></row>");
+            string path = Path.Combine(Path.GetTempPath(), file);
+            File.Delete(path);
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+                foreach (var part in new Dictionary<string, string> {
+                    { "[Content_Types].xml", "<Types xmlns=\"" + P + "content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
+                        + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/><Override PartName=\"/xl/s.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/></Types>" },
+                    { "_rels/.rels", "<Relationships xmlns=\"" + P + "relationships\"><Relationship Id=\"r\" Type=\"" + R + "/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>" },
+                    { "xl/workbook.xml", "<workbook xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"" + R + "\"><sheets><sheet name=\"Sheet1\" sheetId=\"1\" r:id=\"r\"/></sheets></workbook>" },
+                    { "xl/_rels/workbook.xml.rels", "<Relationships xmlns=\"" + P + "relationships\"><Relationship Id=\"r\" Type=\"" + R + "/worksheet\" Target=\"s.xml\"/></Relationships>" },
+                    { "xl/s.xml", "<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>" + cells + "</sheetData></worksheet>" } })
+                    using (var w = new StreamWriter(zip.CreateEntry(part.Key).Open())) w.Write(part.Value);
+            return path;
+        }
+
+        static string Upload(Browser b, string exam, string file)
+        {
+            b.Get("Admin/PubSemResult.aspx");
+            string sem = Regex.Match(b.Html, "name=\"[^\"]*ddlsynum\"[^>]*>\\s*<option[^>]*>[^<]*</option>\\s*<option[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+            return b.PostBack(Name(b, "btnsub"), new Dictionary<string, string> {
+                { Name(b, "txtename"), exam }, { Name(b, "ddlCourse"), "C03" }, { Name(b, "ddlsynum"), sem } },
+                new Dictionary<string, string> { { Name(b, "flp1"), file } });
+        }
+
+        [Test]
+        public void UploadedSheet_IsStored_Reported_AndShownToTheStudent()
+        {
+            string tag = DateTime.Now.Ticks.ToString().Substring(8), exam = "Upload test " + tag, reg1 = "U1" + tag, reg2 = "U2" + tag;
+            string sheet = Workbook("marks" + tag + ".xlsx", new[] {
+                new[] { "REGNO", "SUBJECT", "UM", "INTA", "TOTAL", "GRADE", "CREDIT", "REMARK" },
+                new[] { reg1, "Anatomy", "61", "19", "80", "A", "4", "Pass" },
+                new[] { reg1, "Physiology", "55", "17", "72", "B", "4", "Pass" },
+                new[] { reg2, "Anatomy", "30", "9", "39", "F", "0", "Fail" } });
+            var b = LogIn();
+            Upload(b, exam, sheet);
+
+            StringAssert.Contains("Report.aspx", b.Url);
+            StringAssert.Contains(exam, b.Html);
+            foreach (var s in new[] { reg1, reg2, "Physiology", "Fail" }) StringAssert.Contains(s, b.Html);
+            var master = Db.Table("SELECT EXAM_ID, EXAM_FILE_NAME FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_NAME=@p0 AND EXAM_COURSE='C03'", exam);
+            Assert.AreEqual(1, master.Rows.Count);
+            var rows = Db.Table("SELECT REGNO, SUBJECT, TOTAL, GRADE, REMARK FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID=@p0 ORDER BY REGNO, SUBJECT", master.Rows[0]["EXAM_ID"]);
+            Assert.AreEqual(3, rows.Rows.Count);
+            Assert.AreEqual(reg1 + " Physiology 72 B Pass", string.Join(" ", rows.Rows[1].ItemArray));
+            string saved = Path.Combine(Dir, "src", "VelviRa", "UpFiles", "SubjectWiseFiles", (string)master.Rows[0]["EXAM_FILE_NAME"]);
+            FileAssert.AreEqual(sheet, saved);
+
+            StringAssert.Contains("Exam Already exists.", Upload(b, exam, sheet));
+            File.Delete(saved);
+            File.WriteAllText(sheet + ".csv", "REGNO,SUBJECT\n");
+            StringAssert.Contains("Select Excel File Format. Other Format not supported.", Upload(b, exam + " csv", sheet + ".csv"));
+
+            var s2 = new Browser();
+            s2.Get("Default.aspx");
+            s2.PostBack(Name(s2, "ddlcourse"), new Dictionary<string, string> { { Name(s2, "ddlcourse"), "C03" } });
+            s2.PostBack(Name(s2, "btnresult"), new Dictionary<string, string> { { Name(s2, "ddlcourse"), "C03" }, { Name(s2, "txtRegNo"), reg1 } });
+            foreach (var s in new[] { exam, reg1, "Anatomy", "Physiology", "72" }) StringAssert.Contains(s, s2.Html);
+            StringAssert.DoesNotContain(reg2, s2.Html);
+        }
+    }
+}
