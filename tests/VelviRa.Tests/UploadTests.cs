@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 namespace VelviRa.Tests
@@ -14,19 +13,13 @@ namespace VelviRa.Tests
     {
         static readonly string Dir = Path.Combine(TestContext.CurrentContext.TestDirectory, "..", "..", "..");
 
-        /// <summary>the form name of a control whose id ends in id, as the page renders it</summary>
-        static string Name(Browser b, string id)
-        {
-            var m = Regex.Match(b.Html, "[\"']((?:[\\w$]*\\$)?" + id + ")[\"']");
-            Assert.IsTrue(m.Success, id + " not on " + b.Url);
-            return m.Groups[1].Value;
-        }
+        const string M = "ctl00$MainContent$";
 
         static Browser LogIn()
         {
             var b = new Browser();
             b.Get("Admin/AdminLogin.aspx");
-            b.PostBack(Name(b, "btnlogin"), new Dictionary<string, string> { { Name(b, "txtuser"), "admin" }, { Name(b, "txtpass"), "admin" } });
+            b.PostBack("btnlogin", new Dictionary<string, string> { ["txtuserid"] = "admin", ["txtpass"] = "Admin@123" });
             return b;
         }
 
@@ -54,10 +47,8 @@ namespace VelviRa.Tests
         static string Upload(Browser b, string exam, string file)
         {
             b.Get("Admin/PubSemResult.aspx");
-            string sem = Regex.Match(b.Html, "name=\"[^\"]*ddlsynum\"[^>]*>\\s*<option[^>]*>[^<]*</option>\\s*<option[^>]*value=\"([^\"]*)\"").Groups[1].Value;
-            return b.PostBack(Name(b, "btnsub"), new Dictionary<string, string> {
-                { Name(b, "txtename"), exam }, { Name(b, "ddlCourse"), "C03" }, { Name(b, "ddlsynum"), sem } },
-                new Dictionary<string, string> { { Name(b, "flp1"), file } });
+            return b.PostBack(M + "btnsub", new Dictionary<string, string> { [M + "txtename"] = exam, [M + "ddlCourse"] = "C03", [M + "ddlsynum"] = "2" },
+                new Dictionary<string, string> { [M + "flp1"] = file });
         }
 
         [Test]
@@ -90,8 +81,8 @@ namespace VelviRa.Tests
 
             var s2 = new Browser();
             s2.Get("Default.aspx");
-            s2.PostBack(Name(s2, "ddlcourse"), new Dictionary<string, string> { { Name(s2, "ddlcourse"), "C03" } });
-            s2.PostBack(Name(s2, "btnresult"), new Dictionary<string, string> { { Name(s2, "ddlcourse"), "C03" }, { Name(s2, "txtRegNo"), reg1 } });
+            s2.PostBack("ddlcourse", new Dictionary<string, string> { ["ddlcourse"] = "C03", ["txtRegNo"] = "" });
+            s2.PostBack("btnresult", new Dictionary<string, string> { ["ddlcourse"] = "C03", ["txtRegNo"] = reg1 });
             foreach (var s in new[] { exam, reg1, "Anatomy", "Physiology", "72" }) StringAssert.Contains(s, s2.Html);
             StringAssert.DoesNotContain(reg2, s2.Html);
         }
