@@ -78,6 +78,9 @@ namespace VelviRa.Tests
             File.Delete(saved);
             File.WriteAllText(sheet + ".csv", "REGNO,SUBJECT\n");
             StringAssert.Contains("Select Excel File Format. Other Format not supported.", Upload(b, exam + " csv", sheet + ".csv"));
+            File.Delete(sheet);
+            File.Delete(sheet + ".csv");
+            Assert.AreEqual(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_NAME LIKE @p0", exam + "%")));
 
             var s2 = new Browser();
             s2.Get("Default.aspx");
