@@ -102,6 +102,27 @@ namespace VelviRa.Tests
         }
     }
 
+    /// <summary>
+    /// Runs a System.Web call in an app domain of its own and returns what it stored as "result":
+    /// once HttpRuntime is touched, Mono serves the process's config as a web site's (without
+    /// conStr), and Response.Redirect outside a host needs the application's paths.
+    /// </summary>
+    public static class Domain
+    {
+        public static object Run(CrossAppDomainDelegate call, AppDomainSetup setup = null)
+        {
+            AppDomain dom = AppDomain.CreateDomain("web", null, setup ?? AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                dom.SetData(".appVPath", "/");
+                dom.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+                dom.DoCallBack(call);
+                return dom.GetData("result");
+            }
+            finally { AppDomain.Unload(dom); }
+        }
+    }
+
     /// <summary>The database behind the site, for rows a test inserts and checks.</summary>
     public static class Db
     {

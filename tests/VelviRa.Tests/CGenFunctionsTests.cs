@@ -173,28 +173,10 @@ namespace VelviRa.Tests
             Assert.AreEqual("", gen.getPageName("/site/Other8799.aspx", "x", 0));
         }
 
-        /// <summary>
-        /// Runs a System.Web call in a domain of its own and returns what it stored as "result": once
-        /// HttpRuntime is touched, it serves the process's config as a web site's (without conStr),
-        /// and Response.Redirect outside a host needs the application's paths.
-        /// </summary>
-        static object InOwnDomain(CrossAppDomainDelegate call)
-        {
-            AppDomain dom = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                dom.SetData(".appVPath", "/");
-                dom.SetData(".appPath", TestContext.CurrentContext.TestDirectory);
-                dom.DoCallBack(call);
-                return dom.GetData("result");
-            }
-            finally { AppDomain.Unload(dom); }
-        }
-
         [Test]
         public void SetPagerButtonStates_OnTheLastPage()
         {
-            Assert.AreEqual("True True False False|1 2 3|3", InOwnDomain(LastOfThreePages));
+            Assert.AreEqual("True True False False|1 2 3|3", Domain.Run(LastOfThreePages));
         }
 
         /// <summary>buttons First Previous Next Last enabled | page list | selected page</summary>
@@ -229,7 +211,7 @@ namespace VelviRa.Tests
         [Test]
         public void GotoRequestPage_RedirectsOnceToTheStoredUrl()
         {
-            Assert.AreEqual("|/Admin/Report.aspx|", InOwnDomain(GotoRequestPageTwice));
+            Assert.AreEqual("|/Admin/Report.aspx|", Domain.Run(GotoRequestPageTwice));
         }
 
         /// <summary>no stored URL, then one: "redirect location|session value" after each</summary>

@@ -30,25 +30,17 @@ namespace VelviRa.Tests
             Assert.AreEqual("MD/MS", list.Items[1].Text);
         }
 
-        /// <summary>Bound outside a web host, Mono's GridView switches ConfigurationManager to the web
-        /// configuration (conStr then reads as missing), so the grid is filled in a domain of its own.</summary>
         [Test]
         public void FillGridView_BindsTheRows()
         {
-            var domain = AppDomain.CreateDomain("grid", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.DoCallBack(FillGrid);
-                Assert.AreEqual("15 C08 MPT", domain.GetData("grid"));
-            }
-            finally { AppDomain.Unload(domain); }
+            Assert.AreEqual("15 C08 MPT", Domain.Run(FillGrid));
         }
 
         static void FillGrid()
         {
             var grid = new GridView();
             new FillControl().FillGridView(grid, Courses);
-            AppDomain.CurrentDomain.SetData("grid", grid.Rows.Count + " " + grid.Rows[7].Cells[0].Text + " " + grid.Rows[7].Cells[1].Text);
+            AppDomain.CurrentDomain.SetData("result", grid.Rows.Count + " " + grid.Rows[7].Cells[0].Text + " " + grid.Rows[7].Cells[1].Text);
         }
     }
 }

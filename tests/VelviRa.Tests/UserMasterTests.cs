@@ -179,9 +179,7 @@ namespace VelviRa.Tests
             setup.ConfigurationFile = Path.GetTempFileName();
             File.WriteAllText(setup.ConfigurationFile, Regex.Replace(config, "key=\"smsGatewayUrl\" value=\"[^\"]*\"", "key=\"smsGatewayUrl\" value=\"http://127.0.0.1:9/sms?u=x\""));
             int id = NextSmsId();
-            var domain = AppDomain.CreateDomain("no gateway", null, setup);
-            domain.DoCallBack(SendUnanswered);
-            AppDomain.Unload(domain);
+            Domain.Run(SendUnanswered, setup);
             var t = Db.Table("SELECT SMS_CONTENT, SMS_STATUS FROM SMS_MASTER WHERE SMS_ID = @p0", id);
             Assert.AreEqual("Unanswered", t.Rows[0]["SMS_CONTENT"]);
             Assert.AreEqual("", t.Rows[0]["SMS_STATUS"]);
