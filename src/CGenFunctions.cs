@@ -16,8 +16,8 @@ using System.Net;
 using VelviRa;
 
 /// <summary>
-/// Shared lookup and formatting helper. Every lookup reuses the one reader field dr, so a reader
-/// from one call must not still be in use when the next call starts.
+/// Shared lookup and formatting helper. Every lookup reuses the one reader field dr and closes it
+/// before it returns, which releases the reader's connection.
 /// </summary>
 public class CGenFunctions
 {
@@ -444,6 +444,7 @@ public class CGenFunctions
             dr.Read();
             id = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return id;
     }
     public int getIP(int H_NO)
@@ -456,6 +457,7 @@ public class CGenFunctions
             dr.Read();
             IPNo = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return IPNo;
     }
 
@@ -471,6 +473,7 @@ public class CGenFunctions
             dr.Read();
             IPNo = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return IPNo;
     }
 
@@ -484,6 +487,7 @@ public class CGenFunctions
             dr.Read();
             deptid = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return deptid;
     }
     public string getDesigName(string EmpCode)
@@ -500,6 +504,7 @@ public class CGenFunctions
             dr.Read();
             strDesigName = dr[0].ToString();
         }
+        dr.Close();
         return strDesigName.Trim();
     }
     public string getDesigid(string EmpCode)
@@ -516,6 +521,7 @@ public class CGenFunctions
             dr.Read();
             delgnid = dr[0].ToString();
         }
+        dr.Close();
         return delgnid.Trim();
     }
     public string getEmpDeptid(int EmpCode)
@@ -528,6 +534,7 @@ public class CGenFunctions
             dr.Read();
             depmtid = dr[0].ToString();
         }
+        dr.Close();
         return depmtid.Trim();
     }
     public string getDeptName(int DeptID)
@@ -540,6 +547,7 @@ public class CGenFunctions
             dr.Read();
             deptname = dr[0].ToString();
         }
+        dr.Close();
         return deptname.Trim();
     }
 
@@ -554,7 +562,12 @@ public class CGenFunctions
         {
             strGrade = dr[0].ToString();
         }
-        return dr.HasRows ? strGrade.Trim() : string.Empty;
+        else
+        {
+            strGrade = string.Empty;
+        }
+        dr.Close();
+        return strGrade.Trim();
     }
 
     public string getDeptNameOnly(int DeptID)
@@ -570,6 +583,7 @@ public class CGenFunctions
             dr.Read();
             deptname = dr[0].ToString();
         }
+        dr.Close();
         return deptname.Trim();
     }
     public int getWardID(string WardName)
@@ -582,6 +596,7 @@ public class CGenFunctions
             dr.Read();
             wardid = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return wardid;
     }
 
@@ -595,6 +610,7 @@ public class CGenFunctions
             dr.Read();
             wardname = dr[0].ToString();
         }
+        dr.Close();
         return wardname.Trim();
     }
     /// <summary>
@@ -607,8 +623,11 @@ public class CGenFunctions
         dr = objGenFun.dtrBindData(strgender);
         if (dr.Read() && dr[0].ToString() != "")
         {
-            return dr[0].ToString();
+            string initial = dr[0].ToString();
+            dr.Close();
+            return initial;
         }
+        dr.Close();
         strgender = "SELECT POST FROM EMP_POST WHERE POST_ID=(SELECT POST_ID FROM DESIGNATION_MASTER WHERE DESIG_ID=(SELECT DESIG_ID FROM EMP_MASTER WHERE EMP_ID=" + empID.ToString() + "))";
         dr = objGenFun.dtrBindData(strgender);
         if (dr.HasRows)
@@ -616,13 +635,17 @@ public class CGenFunctions
             dr.Read();
             if (dr[0].ToString() == "DOCTOR")
             {
+                dr.Close();
                 return "Dr. ";
             }
         }
+        dr.Close();
         strgender = "SELECT SEX FROM EMP_MASTER WHERE EMP_ID=" + empID.ToString();
         dr = objGenFun.dtrBindData(strgender);
         dr.Read();
-        if (dr[0].ToString() == "M")
+        string sex = dr[0].ToString();
+        dr.Close();
+        if (sex == "M")
         {
             return "Mr. ";
         }
@@ -638,6 +661,7 @@ public class CGenFunctions
             dr.Read();
             empcode = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return empcode;
     }
     public string getEmpName(int EmpID)
@@ -649,8 +673,8 @@ public class CGenFunctions
         {
             dr.Read();
             str = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return str.Trim();
     }
     public string getEmpNameWithInitial(int EmpID)
@@ -662,8 +686,8 @@ public class CGenFunctions
         {
             dr.Read();
             str = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return str.Trim();
     }
 
@@ -685,8 +709,8 @@ public class CGenFunctions
             str = "";
             for (int i = 0; i < strTemp.Length; i++)
             { str = str + strTemp[i].ToString().Substring(0, 1).ToUpper() + " "; }
-            dr.Close();
         }
+        dr.Close();
         return str.Trim();
     }
     /// <summary>
@@ -720,6 +744,7 @@ public class CGenFunctions
             dr.Read();
             storeid = Convert.ToInt32(dr[0]);
         }
+        dr.Close();
         return storeid;
     }
 
@@ -733,8 +758,8 @@ public class CGenFunctions
         {
             dr.Read();
             storename = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return storename.Trim();
 
 
@@ -751,8 +776,8 @@ public class CGenFunctions
         {
             dr.Read();
             instiName = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return instiName.Trim();
 
 
@@ -768,8 +793,8 @@ public class CGenFunctions
         {
             dr.Read();
             instiName = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return instiName.Trim();
 
 
@@ -784,8 +809,8 @@ public class CGenFunctions
             dr.Read();
             // Column 1 is INS_DESC, the long name. Column 0 is the short code.
             instiName = dr[1].ToString();
-            dr.Close();
         }
+        dr.Close();
         return instiName.Trim();
 
 
@@ -800,8 +825,8 @@ public class CGenFunctions
         {
             dr.Read();
             hoi = dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         return hoi.Trim();
 
 
@@ -829,8 +854,8 @@ public class CGenFunctions
         {
             dr.Read();
             Path = Path + "&#187;" + dr[0].ToString();
-            dr.Close();
         }
+        dr.Close();
         strpagename = "SELECT PAGE_NAME FROM PAGE_MAPING WHERE PAGE_URL LIKE '%" + REPLQ(url) + "'";
             
         dr = objGenFun.dtrBindData(strpagename);
@@ -838,7 +863,6 @@ public class CGenFunctions
         {
             dr.Read();
             Path = Path + "&#187;" + dr[0].ToString();
-            dr.Close();
         }
         else
         {
@@ -862,6 +886,7 @@ public class CGenFunctions
             }
         }
         
+        dr.Close();
             return Path;
     }
 
@@ -919,8 +944,8 @@ public class CGenFunctions
     }
 
     /// <summary>
-    /// Redirect ends the response by throwing ThreadAbortException, which the empty catch swallows.
-    /// The session value is cleared in either case, so the stored URL is used only once.
+    /// Redirect ends the response by throwing ThreadAbortException, which goes on past the empty
+    /// catch; the finally clears the session value in either case, so the stored URL is used only once.
     /// </summary>
     public void GotoRequestPage()
     {
@@ -935,7 +960,10 @@ public class CGenFunctions
         {
 
         }
-        HttpContext.Current.Session["rUrl"] = "";
+        finally
+        {
+            HttpContext.Current.Session["rUrl"] = "";
+        }
     }
 
     public bool CheckMail(string strEmail)
@@ -1092,6 +1120,7 @@ public class CGenFunctions
             dr.Read();
             depmtHOD = dr[0].ToString();
         }
+        dr.Close();
         return depmtHOD.Trim();
     }
     public string getComplexId(string COM_NAME)
@@ -1104,6 +1133,7 @@ public class CGenFunctions
             dr.Read();
             complexId = dr[0].ToString();
         }
+        dr.Close();
         return complexId.Trim();
     }
     public string getRoomNo(int Emp_Code)
@@ -1112,10 +1142,13 @@ public class CGenFunctions
         if (dr.HasRows)
         {
             dr.Read();
-            return dr[0].ToString();
+            string room = dr[0].ToString();
+            dr.Close();
+            return room;
         }
         else
         {
+            dr.Close();
             return "NA";
         }
     }
@@ -1125,10 +1158,13 @@ public class CGenFunctions
         if (dr.HasRows)
         {
             dr.Read();
-            return dr[0].ToString();
+            string room = dr[0].ToString();
+            dr.Close();
+            return room;
         }
         else
         {
+            dr.Close();
             return "NA";
         }
     }

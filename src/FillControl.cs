@@ -17,15 +17,20 @@ public class FillControl
 
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindData(strSql);
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            lstBox.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                lstBox.Items.Add(lstItem);
+            }
         }
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
     public void FillCheckList(CheckBoxList lstBox, string strSql, string strText, string strValue)
@@ -34,15 +39,20 @@ public class FillControl
 
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindData(strSql);
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            lstBox.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                lstBox.Items.Add(lstItem);
+            }
         }
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
 
@@ -53,16 +63,20 @@ public class FillControl
         
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindData(strSql);
-
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            ddl.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                ddl.Items.Add(lstItem);
+            }
         }
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
     public void FillDropdownList(DropDownList ddl, string strSql, string strText, string strValue, int defIndex, string defText, string defValue)
@@ -71,17 +85,21 @@ public class FillControl
 
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindData(strSql);
-
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            ddl.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                ddl.Items.Add(lstItem);
+            }
+            ddl.Items.Insert(defIndex, new ListItem(defText, defValue));
         }
-        ddl.Items.Insert(defIndex, new ListItem(defText, defValue));
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
     public void FillDropdownListNew(DropDownList ddl, string strSql, string strText, string strValue, string strFirstVal)
@@ -95,16 +113,20 @@ public class FillControl
 
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindData(strSql);
-
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            ddl.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                ddl.Items.Add(lstItem);
+            }
         }
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
     public void FillDropdownTableFunc(DropDownList ddl, SqlCommand cmd, string strSql, string strText, string strValue, int defIndex, string defText, string defValue)
@@ -113,17 +135,21 @@ public class FillControl
 
         ListItem lstItem;
         SqlDataReader rdr = objGenFun.dtrBindDataFromTableFunc(cmd, strSql);
-
-        while (rdr.Read())
+        try
         {
-            lstItem = new ListItem();
-            lstItem.Text = rdr[strText].ToString();
-            lstItem.Value = rdr[strValue].ToString();
-            ddl.Items.Add(lstItem);
+            while (rdr.Read())
+            {
+                lstItem = new ListItem();
+                lstItem.Text = rdr[strText].ToString();
+                lstItem.Value = rdr[strValue].ToString();
+                ddl.Items.Add(lstItem);
+            }
+            ddl.Items.Insert(defIndex, new ListItem(defText, defValue));
         }
-        ddl.Items.Insert(defIndex, new ListItem(defText, defValue));
-
-        rdr.Close();
+        finally
+        {
+            rdr.Close();
+        }
     }
 
 

@@ -25,9 +25,14 @@ public class UserMaster
 
         DataSet ds = new DataSet();
         SqlDataAdapter da = new SqlDataAdapter(cmd);
-        da.Fill(ds, "UserMast");
-
-        conn.Close();
+        try
+        {
+            da.Fill(ds, "UserMast");
+        }
+        finally
+        {
+            conn.Close();
+        }
         return ds;
     }
 
@@ -43,9 +48,14 @@ public class UserMaster
 
         DataSet ds = new DataSet();
         SqlDataAdapter da = new SqlDataAdapter(cmd);
-        da.Fill(ds, "StudentMast");
-
-        conn.Close();
+        try
+        {
+            da.Fill(ds, "StudentMast");
+        }
+        finally
+        {
+            conn.Close();
+        }
         return ds;
     }
 
@@ -60,9 +70,10 @@ public class UserMaster
         cmd.Parameters.Add(new SqlParameter("@userName", userName));
         cmd.Parameters.Add(new SqlParameter("@empCode", empCode));
 
-        SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-
-        return rdr.Read();
+        using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+        {
+            return rdr.Read();
+        }
     }
     
     public string GetUserPassword(string userName)
@@ -75,11 +86,12 @@ public class UserMaster
 
         cmd.Parameters.Add(new SqlParameter("@userid", userName));
 
-        SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-
-        if (rdr.Read())
+        using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
         {
-            userPass = Convert.ToString(rdr["PASSWORD"]);
+            if (rdr.Read())
+            {
+                userPass = Convert.ToString(rdr["PASSWORD"]);
+            }
         }
         return userPass;
     }
@@ -94,7 +106,9 @@ public class UserMaster
 
         cmd.Parameters.Add(new SqlParameter("@userid", userName));
         cmd.Parameters.Add(new SqlParameter("@pass", password));
-        return cmd.ExecuteNonQuery();
+        int n = cmd.ExecuteNonQuery();
+        conn.Close();
+        return n;
     }
 
 
@@ -107,11 +121,12 @@ public class UserMaster
         cmd.CommandType = CommandType.Text;
         cmd.Parameters.Add(new SqlParameter("@empCode", empCode));
                 
-        SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-
-        if (rdr.Read())
+        using (SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
         {
-            userName = Convert.ToString(rdr["uName"]);
+            if (rdr.Read())
+            {
+                userName = Convert.ToString(rdr["uName"]);
+            }
         }
         return userName;
     }
@@ -157,6 +172,7 @@ public class UserMaster
         cmd.Parameters.Add(new SqlParameter("@secQ", secQ));
         cmd.Parameters.Add(new SqlParameter("@secA", secA));
         cmd.ExecuteNonQuery();
+        conn.Close();
     }
 
     public void AddRemoveRights(int PageID, int RoleId)
@@ -169,6 +185,7 @@ public class UserMaster
         cmd.Parameters.Add(new SqlParameter("@RoleID", RoleId));
         cmd.Parameters.Add(new SqlParameter("@PageLeftID", PageID));
         cmd.ExecuteNonQuery();
+        conn.Close();
     }
 
     public void RemoveRights(int PageID, int RoleId)
@@ -181,6 +198,7 @@ public class UserMaster
         cmd.Parameters.Add(new SqlParameter("@RoleID", RoleId));
         cmd.Parameters.Add(new SqlParameter("@PageLeftID", PageID));
         cmd.ExecuteNonQuery();
+        conn.Close();
     }
 
     public void AddEmployeeRole(int RoleID, int EmplCode, string AssignBy, string Remark)
@@ -195,6 +213,7 @@ public class UserMaster
         cmd.Parameters.Add(new SqlParameter("@AssignBy", AssignBy));
         cmd.Parameters.Add(new SqlParameter("@Remark", Remark));
         cmd.ExecuteNonQuery();
+        conn.Close();
     }
 
 }

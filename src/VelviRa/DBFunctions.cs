@@ -83,6 +83,7 @@ namespace VelviRa
             }
             catch
             {
+                myCommand.Connection.Close();
                 return (-1);
             }
         }
@@ -131,13 +132,19 @@ namespace VelviRa
         {
             int n = 0;
             Conn_Open();
-            cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            n = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
-            cmdGen = new SqlCommand(strSql, conGen);
-            n = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
-            Conn_Close();
+            try
+            {
+                cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
+                n = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+                cmdGen = new SqlCommand(strSql, conGen);
+                n = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+            }
+            finally
+            {
+                Conn_Close();
+            }
             return (n);
         }
 
@@ -273,14 +280,20 @@ namespace VelviRa
         public DataSet execute_dataset(string tableName, string strSql)
         {
             Conn_Open();
-            cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            int n = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
             DataSet dsGen = new DataSet();
-            SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
-            dAdp.SelectCommand.CommandTimeout = 120;
-            dAdp.Fill(dsGen, tableName);
-            Conn_Close();
+            try
+            {
+                cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
+                int n = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+                SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
+                dAdp.SelectCommand.CommandTimeout = 120;
+                dAdp.Fill(dsGen, tableName);
+            }
+            finally
+            {
+                Conn_Close();
+            }
             return (dsGen);
         }
 
@@ -289,14 +302,20 @@ namespace VelviRa
         public DataSet execute_dataset2(string strSql)
         {
             Conn_Open();
-            cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            int n = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
             DataSet dsGen = new DataSet();
-            SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
-            dAdp.SelectCommand.CommandTimeout = 120;
-            dAdp.Fill(dsGen);
-            Conn_Close();
+            try
+            {
+                cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
+                int n = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+                SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
+                dAdp.SelectCommand.CommandTimeout = 120;
+                dAdp.Fill(dsGen);
+            }
+            finally
+            {
+                Conn_Close();
+            }
             return (dsGen);
         }
 
@@ -315,8 +334,10 @@ namespace VelviRa
             cmdGen.Connection.Open();
             cmdGen.Parameters.Add(new SqlParameter("@LOGIN_ID", SqlDbType.VarChar, 20));
             cmdGen.Parameters["@LOGIN_ID"].Value = HttpContext.Current.Session["LOGIN_ID"];
-            SqlDataReader objDR = cmdGen.ExecuteReader(CommandBehavior.CloseConnection);
-            return (convertDataReaderToDataSet(objDR));
+            using (SqlDataReader objDR = cmdGen.ExecuteReader(CommandBehavior.CloseConnection))
+            {
+                return (convertDataReaderToDataSet(objDR));
+            }
         }
 
         /// <summary>
@@ -331,8 +352,10 @@ namespace VelviRa
             cmd.Connection = conGen;
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Connection.Open();
-            SqlDataReader objDR = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-            return (convertDataReaderToDataSet(objDR));
+            using (SqlDataReader objDR = cmd.ExecuteReader(CommandBehavior.CloseConnection))
+            {
+                return (convertDataReaderToDataSet(objDR));
+            }
         }
 
         /// <summary
@@ -397,12 +420,18 @@ namespace VelviRa
         {
             int ret = 0;
             Conn_Open();
-            cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            ret = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
-            cmdGen = new SqlCommand(strSql, conGen);
-            ret = Convert.ToInt32(cmdGen.ExecuteScalar());
-            Conn_Close();
+            try
+            {
+                cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
+                ret = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+                cmdGen = new SqlCommand(strSql, conGen);
+                ret = Convert.ToInt32(cmdGen.ExecuteScalar());
+            }
+            finally
+            {
+                Conn_Close();
+            }
             return (ret);
         }
 
@@ -415,12 +444,18 @@ namespace VelviRa
         {
             int ret = 0;
             Conn_Open();
-            cmdGen = new SqlCommand("SET DATEFIRST 1 ", conGen);
-            ret = cmdGen.ExecuteNonQuery();
-            cmdGen.Dispose();
-            cmdGen = new SqlCommand(strSql, conGen);
-            ret = Convert.ToInt32(cmdGen.ExecuteScalar());
-            Conn_Close();
+            try
+            {
+                cmdGen = new SqlCommand("SET DATEFIRST 1 ", conGen);
+                ret = cmdGen.ExecuteNonQuery();
+                cmdGen.Dispose();
+                cmdGen = new SqlCommand(strSql, conGen);
+                ret = Convert.ToInt32(cmdGen.ExecuteScalar());
+            }
+            finally
+            {
+                Conn_Close();
+            }
             return (ret);
         }
         /// <summary
@@ -485,6 +520,7 @@ namespace VelviRa
                     if (fldVal < num) fldVal = num;
                 }
             }
+            dtrGen.Close();
             fldVal += 1;
             string myLenVal = fldVal.ToString();
             myLenVal = myLenVal.PadLeft(6 - code.Length, '0');
@@ -515,6 +551,7 @@ namespace VelviRa
                     if (fldVal < num) fldVal = num;
                 }
             }
+            dtrGen.Close();
             fldVal += 1;
             string myLenVal = fldVal.ToString();
             myLenVal = myLenVal.PadLeft(m_total_char - code.Length, '0');
@@ -527,9 +564,11 @@ namespace VelviRa
             Conn_Open();
             String strSQL = "SELECT ISNULL(MAX(CONVERT(NUMERIC,LEFT(" + tblField + ",CHARINDEX('/'," + tblField + ")-1))),0)+1 FROM " + tblName + "";
             cmdGen = new SqlCommand(strSQL, conGen);
-            SqlDataReader dtrGen = cmdGen.ExecuteReader(CommandBehavior.CloseConnection);
-            dtrGen.Read();
-            return dtrGen[0].ToString() + "/" + DateTime.Today.ToString("yy");
+            using (SqlDataReader dtrGen = cmdGen.ExecuteReader(CommandBehavior.CloseConnection))
+            {
+                dtrGen.Read();
+                return dtrGen[0].ToString() + "/" + DateTime.Today.ToString("yy");
+            }
         }
 
         public string CurrentDate()
@@ -600,7 +639,7 @@ namespace VelviRa
 
             while (number > 0)
             {
-                if (number > 100)
+                if (number >= 100)
                 {
                     sWord += " " + GetWord(number / 100, "Hundred");
                     number %= 100;
@@ -709,7 +748,7 @@ namespace VelviRa
                     r = "Thirteen";
                     break;
                 case 14:
-                    r = "Forteen";
+                    r = "Fourteen";
                     break;
                 case 15:
                     r = "Fifteen";
@@ -769,11 +808,13 @@ namespace VelviRa
                 cmdRights.Parameters.AddWithValue("@PAGE_URL", pageUrl.ToUpper());
                 SqlDataReader dtrRights = dtrBindDataFromTableFunc(cmdRights, sqlStr);
                 getPermission = dtrRights.HasRows;
+                dtrRights.Close();
             }
             else
             {
                 getPermission = true;
             }
+            dtrSql.Close();
 
             return (getPermission);
         }
@@ -800,6 +841,7 @@ namespace VelviRa
             cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
             int n = cmdGen.ExecuteNonQuery();
             cmdGen.Dispose();
+            Conn_Close();
 
             SqlDataReader dtrGen = dtrBindData(sqlstr);
             if (dtrGen.Read())

@@ -5,6 +5,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Configuration;
 using System.Security.Cryptography;
+using System.Collections.Generic;
+using System.Web.Script.Serialization;
 
 namespace VelviRa
 {
@@ -35,11 +37,25 @@ namespace VelviRa
         }
     
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string VerifyCaptcha(string response)
         {
             string url = ConfigurationManager.AppSettings["reCaptchaVerifyUrl"] + "?secret=" + ReCaptcha_Secret + "&response=" + response;
-            return new System.Net.WebClient().DownloadString(url);
+            string result = new System.Net.WebClient().DownloadString(url);
+            HttpContext.Current.Session["CaptchaVerified"] = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(result)["success"];
+            return result;
+        }
+
+        /// <summary>true once for each success of VerifyCaptcha in this session; else asks for the tick again</summary>
+        bool CaptchaPassed()
+        {
+            bool passed = Convert.ToBoolean(Session["CaptchaVerified"]);
+            Session["CaptchaVerified"] = false;
+            if (!passed)
+            {
+                lbCaptchErr.Text = "Please tick the box: I am not a robot.";
+            }
+            return passed;
         }
 
         static string SafeSql(string v)
@@ -53,14 +69,20 @@ namespace VelviRa
             {
                 objfillctrl.FillDropdownList(ddlcourse, "SELECT CNAME,CID FROM STUDENT_EXAM_COURSE", "CNAME", "CID");
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to load the courses due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
+            }
         }
 
         protected void btnshow_ServerClick(object sender, EventArgs e)
         {
             string reg = SafeSql(txtRegNo.Text);
 
+            if (!CaptchaPassed())
+            {
+                return;
+            }
             if (ddlcourse.SelectedIndex == 0) {
                 ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Select Course.')", true);
                 return;
@@ -197,9 +219,9 @@ namespace VelviRa
                     divShow("ALL");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         protected void dtmbbs_ItemDataBound(object sender, DataListItemEventArgs e)
@@ -349,7 +371,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
 
@@ -474,7 +496,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         void BINDEXAM_MSC()
@@ -508,7 +530,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         void BINDEXAM_BTP()
@@ -535,7 +557,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         void BINDEXAM_MPT()
@@ -569,7 +591,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         protected void dtbsc_ItemDataBound(object sender, DataListItemEventArgs e)
@@ -778,7 +800,7 @@ namespace VelviRa
                     }
                     if (flag == true)
                     {
-                        if (col <= 27)
+                        if (col <= 26)
                         {
                             x = false;
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
@@ -797,7 +819,7 @@ namespace VelviRa
                                 dr2["PRA_TTL"] = dt2.Rows[j][col + 6].ToString().Trim();
                             }
                         }
-                        else if (col <= 30)
+                        else if (col <= 29)
                         {
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString();
                             dr2["TH"] = dt2.Rows[j][col + 1].ToString().Length > 10 ? String.Empty : dt2.Rows[j][col + 1].ToString();
@@ -860,7 +882,7 @@ namespace VelviRa
                     }
                     if (flag == true)
                     {
-                        if (col <= 8)
+                        if (col <= 7)
                         {
                             x = false;
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
@@ -879,7 +901,7 @@ namespace VelviRa
                                 dr2["PRA_TTL"] = dt2.Rows[j][col + 6].ToString().Trim();
                             }
                         }
-                        else if (col <= 11)
+                        else if (col <= 10)
                         {
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString();
                             dr2["TH"] = dt2.Rows[j][col + 1].ToString().Length > 10 ? String.Empty : dt2.Rows[j][col + 1].ToString();
@@ -952,7 +974,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         protected void dthumbio_ItemDataBound(object sender, DataListItemEventArgs e)
@@ -968,8 +990,10 @@ namespace VelviRa
                 dlst1.DataSource = dt2;
                 dlst1.DataBind();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
+            }
         }
        
 
@@ -999,6 +1023,10 @@ namespace VelviRa
 
         protected void btnresult_ServerClick(object sender, EventArgs e)
         {
+            if (!CaptchaPassed())
+            {
+                return;
+            }
             try
             {
                 strsql = @"  SELECT DISTINCT(STUDENT_EXAM_SUB_DETAIL.EXAM_ID),  EXAM_NAME,REGNO,EXAM_COURSE from STUDENT_EXAM_SUB_DETAIL INNER JOIN STUDENT_EXAM_SUB_MASTER
@@ -1032,7 +1060,7 @@ namespace VelviRa
             }
             catch (Exception ex)
             {
-                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to" + ex.Message + "')", true);
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
 
@@ -1049,8 +1077,10 @@ namespace VelviRa
                 DlstSem.DataSource = dt2;
                 DlstSem.DataBind();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
+            }
         }
         void divShow(string v)
         {

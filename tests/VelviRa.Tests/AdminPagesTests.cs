@@ -84,10 +84,16 @@ namespace VelviRa.Tests
                 b.PostBack(M + "btnsub", F(M + "ddlExam", id, M + "ddlCourse", "C03", M + "ddlsynum", "3"), F("flpsub", Path.Combine(tmp, "notes.txt"), "flpsub2", Path.Combine(tmp, "Anatomy.htm")));
                 StringAssert.Contains("invalid file format", b.Html);
                 Assert.AreEqual(0, Db.Scalar("SELECT COUNT(*) FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID = @p0 AND SEM = '3'", id));
+
+                // a file stands where the semester's folder goes: the upload fails, and says so
+                File.WriteAllText(dir.Replace("_2", "_4"), "");
+                b.PostBack(M + "btnsub", F(M + "ddlExam", id, M + "ddlCourse", "C03", M + "ddlsynum", "4"), F("flpsub", Path.Combine(tmp, "Anatomy.htm")));
+                StringAssert.Contains("Unable to upload the files", b.Html);
             }
             finally
             {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                File.Delete(dir.Replace("_2", "_4"));
             }
         }
 

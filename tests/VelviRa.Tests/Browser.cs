@@ -121,6 +121,25 @@ namespace VelviRa.Tests
             }
             finally { AppDomain.Unload(dom); }
         }
+
+        /// <summary>runs the call under this process's settings, with the text that matches pattern replaced</summary>
+        public static object RunWithSetting(CrossAppDomainDelegate call, string pattern, string replacement)
+        {
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            string config = File.ReadAllText(setup.ConfigurationFile);
+            setup.ConfigurationFile = Path.GetTempFileName();
+            File.WriteAllText(setup.ConfigurationFile, Regex.Replace(config, pattern, replacement));
+            return Run(call, setup);
+        }
+
+        /// <summary>
+        /// conStr pools two connections at most and waits 3 s for one, so a call that leaves its
+        /// connection open fails by its third run
+        /// </summary>
+        public static object RunOnSmallPool(CrossAppDomainDelegate call)
+        {
+            return RunWithSetting(call, "Password=sa\"", "Password=sa;Max Pool Size=2;Connect Timeout=3\"");
+        }
     }
 
     /// <summary>The database behind the site, for rows a test inserts and checks.</summary>

@@ -100,6 +100,28 @@ namespace VelviRa.Tests
         }
 
         [Test]
+        public void Lookups_ReleaseTheirConnections()
+        {
+            Domain.RunOnSmallPool(EachLookupThrice);
+        }
+
+        /// <summary>each reader lookup three times, mostly on keys that find nothing</summary>
+        static void EachLookupThrice()
+        {
+            var gen = new CGenFunctions();
+            for (int i = 0; i < 3; i++)
+            {
+                gen.getID("D9999"); gen.getIP(9999); gen.getIPforaDate(9999, Today); gen.getDeptID("NONE");
+                gen.getDesigName("9999"); gen.getDesigid("9999"); gen.getEmpDeptid(9999); gen.getDeptName(9999);
+                gen.getEmpGrade("NONE"); gen.getDeptNameOnly(9999); gen.getWardID("NONE"); gen.getWardName(9999);
+                gen.getInitial(1001); gen.getEmpID("NONE"); gen.getEmpName(9999); gen.getEmpNameWithInitial(9999);
+                gen.getEmpNameInitials(9999); gen.getStoreID("NONE"); gen.getStoreName(9999); gen.getInstituName(9999);
+                gen.getInstituid(9999); gen.getFullInstituName(9999); gen.getHOI("NONE"); gen.getPageName("/x/None.aspx", "", 1);
+                gen.getEmpDeptHOD(9999); gen.getComplexId("NONE"); gen.getRoomNo(9999); gen.getRoomId("NONE", "NONE");
+            }
+        }
+
+        [Test]
         public void IsHod_AnyDepartmentOrTheGivenOne()
         {
             Db.Execute("INSERT INTO tblDept_Master(ID, DEPT_NAME, HOD) VALUES(9201, 'CARDIOLOGY 9201', 9201)");

@@ -22,6 +22,7 @@ namespace VelviRa.Tests
             var b = new Browser();
             b.Get("Default.aspx");
             b.PostBack("ddlcourse", new Dictionary<string, string> { ["ddlcourse"] = course, ["txtRegNo"] = "" });
+            CaptchaTests.Solve(b);
             b.PostBack(button, new Dictionary<string, string> { ["ddlcourse"] = course, ["txtRegNo"] = regNo });
             return b;
         }
@@ -94,6 +95,7 @@ namespace VelviRa.Tests
             b.PostBack("ddlcourse", new Dictionary<string, string> { ["ddlcourse"] = "C04", ["txtRegNo"] = "" });
             StringAssert.Contains(">View CGPA</button>", b.Html);
             StringAssert.Contains("id=\"btnresult\"", b.Html);
+            CaptchaTests.Solve(b);
             b.PostBack("btnresult", new Dictionary<string, string> { ["ddlcourse"] = "C04", ["txtRegNo"] = "REGSUB1" });
 
             string text = Text(b.Html);
@@ -118,6 +120,7 @@ namespace VelviRa.Tests
         {
             var b = new Browser();
             b.Get("Default.aspx");
+            CaptchaTests.Solve(b);
             b.PostBack("btnshow", new Dictionary<string, string> { ["ddlcourse"] = "Select", ["txtRegNo"] = "REG101" });
             StringAssert.Contains("alert('Select Course.')", b.Html);
         }

@@ -80,11 +80,18 @@ namespace VelviRa.Tests
             StringAssert.Contains("Select Excel File Format. Other Format not supported.", Upload(b, exam + " csv", sheet + ".csv"));
             File.Delete(sheet);
             File.Delete(sheet + ".csv");
+            // a sheet of six columns fails at its first result row: no exam is left behind
+            string shortSheet = Workbook("short" + tag + ".xlsx", new[] { new[] { "REGNO", "SUBJECT", "UM", "INTA", "TOTAL", "GRADE" },
+                new[] { reg1, "Biochemistry", "50", "15", "65", "B" } });
+            StringAssert.Contains("Invalid Template", Upload(b, exam + " short", shortSheet));
+            File.Delete(shortSheet);
+            foreach (string f in Directory.GetFiles(Path.GetDirectoryName(saved), "*short" + tag + ".xlsx")) File.Delete(f);
             Assert.AreEqual(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_NAME LIKE @p0", exam + "%")));
 
             var s2 = new Browser();
             s2.Get("Default.aspx");
             s2.PostBack("ddlcourse", new Dictionary<string, string> { ["ddlcourse"] = "C03", ["txtRegNo"] = "" });
+            CaptchaTests.Solve(s2);
             s2.PostBack("btnresult", new Dictionary<string, string> { ["ddlcourse"] = "C03", ["txtRegNo"] = reg1 });
             foreach (var s in new[] { exam, reg1, "Anatomy", "Physiology", "72" }) StringAssert.Contains(s, s2.Html);
             StringAssert.DoesNotContain(reg2, s2.Html);

@@ -150,6 +150,29 @@ namespace VelviRa.Tests
             Assert.AreEqual(1, Convert.ToInt32(t.Rows[0]["Status"]));
         }
 
+        [Test]
+        public void EveryCall_ReleasesItsConnection()
+        {
+            Domain.RunOnSmallPool(EachCallThrice);
+        }
+
+        static void EachCallThrice()
+        {
+            var users = new UserMaster();
+            for (int i = 0; i < 3; i++)
+            {
+                int emp = ++next;
+                users.CreateUserName(emp, "p" + emp, "pw", "Q?", "A");
+                users.IsUserExist("p" + emp, emp);
+                users.GetUserPassword("p" + emp);
+                users.UpdateUser("p" + emp, "pw2");
+                users.GetUserName(emp);
+                users.AddRemoveRights(emp, emp);
+                users.RemoveRights(emp, emp);
+                users.AddEmployeeRole(emp, emp, "admin", "pool");
+            }
+        }
+
         static int NextSmsId()
         {
             return Convert.ToInt32(Db.Scalar("SELECT ISNULL(MAX(SMS_ID),0)+1 FROM SMS_MASTER"));
@@ -174,12 +197,8 @@ namespace VelviRa.Tests
         public void SendSMSforHR_NoGateway_LoggedWithEmptyStatus()
         {
             // the same settings in a second domain, the gateway address pointing where nothing listens
-            var setup = AppDomain.CurrentDomain.SetupInformation;
-            string config = File.ReadAllText(setup.ConfigurationFile);
-            setup.ConfigurationFile = Path.GetTempFileName();
-            File.WriteAllText(setup.ConfigurationFile, Regex.Replace(config, "key=\"smsGatewayUrl\" value=\"[^\"]*\"", "key=\"smsGatewayUrl\" value=\"http://127.0.0.1:9/sms?u=x\""));
             int id = NextSmsId();
-            Domain.Run(SendUnanswered, setup);
+            Domain.RunWithSetting(SendUnanswered, "key=\"smsGatewayUrl\" value=\"[^\"]*\"", "key=\"smsGatewayUrl\" value=\"http://127.0.0.1:9/sms?u=x\"");
             var t = Db.Table("SELECT SMS_CONTENT, SMS_STATUS FROM SMS_MASTER WHERE SMS_ID = @p0", id);
             Assert.AreEqual("Unanswered", t.Rows[0]["SMS_CONTENT"]);
             Assert.AreEqual("", t.Rows[0]["SMS_STATUS"]);

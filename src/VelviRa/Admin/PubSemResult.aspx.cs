@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
+using System.Configuration;
 
 namespace VelviRa.Admin
 {
@@ -56,6 +57,7 @@ namespace VelviRa.Admin
         }
         protected void btnsub_ServerClick(object sender, EventArgs e)
         {
+            OleDbConnection connection = null;
             try
             {
                 int cnt = ran.Next(0, 999);
@@ -89,12 +91,15 @@ namespace VelviRa.Admin
                     {
                         string cid = cnt.ToString();
                         // A random number from 0 to 998 is prefixed to the uploaded name, e.g. 417
-                        // and marks.xlsx give 417marks.xlsx. Two uploads of the same name can draw
-                        // the same prefix, and the second file then replaces the first.
+                        // and marks.xlsx give 417marks.xlsx; a prefix whose file is already stored is
+                        // drawn again, so no earlier exam's file is replaced.
+                        while (File.Exists(Server.MapPath("../UpFiles/SubjectWiseFiles/") + cid + Path.GetFileName(flp1.PostedFile.FileName)))
+                        {
+                            cid = ran.Next(0, 999).ToString();
+                        }
                         fname = cid + Path.GetFileName(flp1.PostedFile.FileName);
                         path = Server.MapPath("../UpFiles/SubjectWiseFiles/") + cid + Path.GetFileName(flp1.PostedFile.FileName);
-                        ext = Path.GetExtension(flp1.PostedFile.FileName);
-                        // The comparison is case-sensitive, so a file ending in .XLSX is rejected.
+                        ext = Path.GetExtension(flp1.PostedFile.FileName).ToLower();
                         if (ext != ".xlsx")
                         {
                             lberr.Text = "Select Excel File Format. Other Format not supported.";
@@ -114,7 +119,7 @@ namespace VelviRa.Admin
                             {
                                 connString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + path + ";Extended Properties=\"Excel 12.0 Xml;HDR=NO;IMEX=1;\"";
                             }
-                            OleDbConnection connection = new OleDbConnection(connString);
+                            connection = new OleDbConnection(connString);
                             connection.Open();
                             DataTable worksheets = new DataTable();
                             OleDbCommand m_cmdReadExcel = new OleDbCommand();
@@ -178,8 +183,8 @@ namespace VelviRa.Admin
                                             // Columns are read by position: 0 registration number,
                                             // 1 subject, 2 UM, 3 INTA, 4 total, 5 grade, 6 credit,
                                             // 7 remark. A sheet with fewer than eight columns
-                                            // throws partway through, after the master row and
-                                            // earlier detail rows are already stored.
+                                            // throws partway through; the catch then removes the
+                                            // master row and the detail rows already stored.
                                             strsql = "INSERT INTO STUDENT_EXAM_SUB_DETAIL(EXAM_ID, REGNO, SUBJECT, UM, INTA, TOTAL, GRADE,CREDIT, REMARK)VALUES('" + SqlEscape(dt1.Rows[i]["EXAM_ID"].ToString()) + "','" + SqlEscape(dt1.Rows[i][0].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][1].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][2].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][3].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][4].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][5].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][6].ToString().Trim()) + "','" + SqlEscape(dt1.Rows[i][7].ToString().Trim()) + "')";
                                             objgen.execute_non_query(strsql);
                                        }
@@ -209,6 +214,25 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
+                // A sheet that could not be read is released with its connection.
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
+                // An exam whose results were stored only in part is removed again, so it is not
+                // recorded as existing.
+                if (eid != null)
+                {
+                    using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
+                    {
+                        con.Open();
+                        SqlCommand cmd = new SqlCommand("DELETE FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID=@EXAM_ID", con);
+                        cmd.Parameters.AddWithValue("@EXAM_ID", eid);
+                        cmd.ExecuteNonQuery();
+                        cmd.CommandText = "DELETE FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_ID=@EXAM_ID";
+                        cmd.ExecuteNonQuery();
+                    }
+                }
                 // The exception text is encoded so quotes or line breaks in it cannot end the
                 // script string early.
                 ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Invalid Template.+" + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
@@ -243,7 +267,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to list the exams due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         protected void DT_EXAM_DeleteCommand(object source, System.Web.UI.WebControls.DataListCommandEventArgs e)

@@ -128,7 +128,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to upload the files due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
@@ -28,7 +29,7 @@ namespace VelviRa.Admin
                 if (Convert.ToString(Session["ADMIN_ID"]) == "")
                 {
                     Response.Redirect("../Admin/AdminLogin.aspx", false);
-
+                    return;
                 }
 
                 if (!String.IsNullOrEmpty(Request.QueryString["rptid"]))
@@ -105,7 +106,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM(string v)
@@ -176,7 +177,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void HUM_BIO()
@@ -194,7 +195,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM_MBBS()
@@ -213,7 +214,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM_MDMS()
@@ -232,7 +233,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM_BSC()
@@ -250,7 +251,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM_MSC()
@@ -268,7 +269,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
         private void BINDEXAM_BPT()
@@ -286,7 +287,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
 
@@ -305,7 +306,7 @@ namespace VelviRa.Admin
             }
             catch (Exception ex)
             {
-
+                ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Unable to show the report due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
 
