@@ -39,7 +39,7 @@ public class CGenFunctions
 	{
         	// 12-hour clock with AM/PM. Attendance rows store in and out times in this text form,
         	// not as a time value.
-        	string strTime = DateTime.Now.ToString("hh:mm tt"); ;
+        	string strTime = DateTime.Now.ToString("hh:mm tt");
 		return strTime;
 	}
 	public string CurrentDateTime()
@@ -708,7 +708,7 @@ public class CGenFunctions
             string[] strTemp = str.Split(' ');
             str = "";
             for (int i = 0; i < strTemp.Length; i++)
-            { str = str + strTemp[i].ToString().Substring(0, 1).ToUpper() + " "; }
+            { str = str + strTemp[i].Substring(0, 1).ToUpper() + " "; }
         }
         dr.Close();
         return str.Trim();
@@ -866,8 +866,7 @@ public class CGenFunctions
         }
         else
         {
-            string[] st = new string[2];
-            st = url.Split('.');
+            string[] st = url.Split('.');
             if (st[0] == "Defult")
             {
                 Path = "Home";
@@ -977,12 +976,10 @@ public class CGenFunctions
     {
         try
         {
-            string strSQL = "";
-            DataSet objDS = new DataSet();
             // Column 2 of the active holder row is returned. Changing the table's column order
             // would change the result.
-            strSQL = "SELECT * FROM MCR_PRIMARY_HOLDER WHERE HOSPITAL_NO=" + m_hospital_no.ToString() + "  AND ISACTIVE=1 AND valid_upto>getdate()";
-            objDS = objGenFun.execute_dataset("CHECK1", strSQL);
+            string strSQL = "SELECT * FROM MCR_PRIMARY_HOLDER WHERE HOSPITAL_NO=" + m_hospital_no.ToString() + "  AND ISACTIVE=1 AND valid_upto>getdate()";
+            DataSet objDS = objGenFun.execute_dataset("CHECK1", strSQL);
             int sCOUNT = objDS.Tables["CHECK1"].Rows.Count;
             if (sCOUNT > 0)
             {
@@ -1008,10 +1005,8 @@ public class CGenFunctions
     {
         try
         {
-            string strSQL = "";
-            DataSet objDS = new DataSet();
-            strSQL = "SELECT * FROM MCR_PRIMARY_HOLDER WHERE HOSPITAL_NO=" + m_hospital_no.ToString();
-            objDS = objGenFun.execute_dataset("CHECK1", strSQL);
+            string strSQL = "SELECT * FROM MCR_PRIMARY_HOLDER WHERE HOSPITAL_NO=" + m_hospital_no.ToString();
+            DataSet objDS = objGenFun.execute_dataset("CHECK1", strSQL);
             int sCOUNT = objDS.Tables["CHECK1"].Rows.Count;
             if (sCOUNT > 0)
             {
@@ -1032,19 +1027,15 @@ public class CGenFunctions
     {
         try
         {
-            DataSet dsRelative = new DataSet();
-            string strSQL = "";
-
-            strSQL = "SELECT dbo.PatientName(B.H_NO) AS P_NAME, A.RELATION, A.REL_HOSPITAL_NO, C.MCR_CODE, CASE C.PLAN_TYPE WHEN 'F' THEN 'FAMILY' WHEN 'S' THEN 'SINGLE' ELSE '' END AS PLAN_TYPE, C.VALID_UPTO, A.SLNO, A.PHOTO_PATH " +
+            string strSQL = "SELECT dbo.PatientName(B.H_NO) AS P_NAME, A.RELATION, A.REL_HOSPITAL_NO, C.MCR_CODE, CASE C.PLAN_TYPE WHEN 'F' THEN 'FAMILY' WHEN 'S' THEN 'SINGLE' ELSE '' END AS PLAN_TYPE, C.VALID_UPTO, A.SLNO, A.PHOTO_PATH " +
                      "FROM MCR_RELATIVE AS A INNER JOIN PATIENT_MASTER AS B ON A.REL_HOSPITAL_NO = B.H_NO INNER JOIN MCR_PRIMARY_HOLDER AS C ON A.PRI_HOSPITAL_NO = C.HOSPITAL_NO WHERE A.REL_HOSPITAL_NO=" + m_HNO.ToString() + "  AND C.ISACTIVE=1";
 
-            dsRelative = objGenFun.execute_dataset("CHECK3", strSQL);
+            DataSet dsRelative = objGenFun.execute_dataset("CHECK3", strSQL);
             int rCOUNT = dsRelative.Tables["CHECK3"].Rows.Count;
-            int scanDKHU = 0;
             if (rCOUNT > 0)
             {
                 // Column 3 is MCR_CODE and column 6 is SLNO, by their position in the SELECT.
-                return dsRelative.Tables["CHECK3"].Rows[scanDKHU][3].ToString() + "-" + dsRelative.Tables["CHECK3"].Rows[scanDKHU][6].ToString();
+                return dsRelative.Tables["CHECK3"].Rows[0][3].ToString() + "-" + dsRelative.Tables["CHECK3"].Rows[0][6].ToString();
             }
             else
             {
@@ -1060,19 +1051,15 @@ public class CGenFunctions
     {
         try
         {
-            DataSet dsRelative = new DataSet();
-            string strSQL = "";
-
             // Matches only active "SIK" forms with fewer than 6 OPD visits, within the valid
             // dates, and returns "FORM_NO-FAMILY_ID".
-            strSQL = "SELECT SMSS_DETAILS.FORM_NO, SMSS_DETAILS.FAMILY_ID, SMSS_MASTER.VALID_TO FROM SMSS_MASTER INNER JOIN SMSS_DETAILS ON SMSS_MASTER.FORM_NO = SMSS_DETAILS.FORM_NO WHERE (SMSS_MASTER.STATUS = 1) AND SMSS_MASTER.OPD_COUNT<6 AND (SMSS_MASTER.VALID_FROM < GETDATE()) AND (CONVERT(DATE,GETDATE())<= CONVERT(DATE,SMSS_MASTER.VALID_TO)) AND SMSS_DETAILS.CRH_H_NO > 0 AND SMSS_DETAILS.CRH_H_NO=" + m_HNO.ToString() + "AND SMSS_MASTER.FORM_NO like 'SIK%'";
+            string strSQL = "SELECT SMSS_DETAILS.FORM_NO, SMSS_DETAILS.FAMILY_ID, SMSS_MASTER.VALID_TO FROM SMSS_MASTER INNER JOIN SMSS_DETAILS ON SMSS_MASTER.FORM_NO = SMSS_DETAILS.FORM_NO WHERE (SMSS_MASTER.STATUS = 1) AND SMSS_MASTER.OPD_COUNT<6 AND (SMSS_MASTER.VALID_FROM < GETDATE()) AND (CONVERT(DATE,GETDATE())<= CONVERT(DATE,SMSS_MASTER.VALID_TO)) AND SMSS_DETAILS.CRH_H_NO > 0 AND SMSS_DETAILS.CRH_H_NO=" + m_HNO.ToString() + "AND SMSS_MASTER.FORM_NO like 'SIK%'";
 
-            dsRelative = objGenFun.execute_dataset("CHECK4", strSQL);
+            DataSet dsRelative = objGenFun.execute_dataset("CHECK4", strSQL);
             int rCOUNT = dsRelative.Tables["CHECK4"].Rows.Count;
-            int scanDKHU = 0;
             if (rCOUNT > 0)
             {
-                return dsRelative.Tables["CHECK4"].Rows[scanDKHU][0].ToString() + "-" + dsRelative.Tables["CHECK4"].Rows[scanDKHU][1].ToString();
+                return dsRelative.Tables["CHECK4"].Rows[0][0].ToString() + "-" + dsRelative.Tables["CHECK4"].Rows[0][1].ToString();
             }
             else
             {
@@ -1184,11 +1171,9 @@ public class CGenFunctions
             // With no staff on the latest roster the modulo divides by zero. The exception is
             // caught and the method returns false.
             round = objGenFun.execute_scalar(strGetwl);
-            string userID;
-            userID = "";
+            string userID = "";
             strGetwl = "SELECT empcode FROM EmpLocation where location=" + m_deptID.ToString() + " and convert(varchar,fromdate,103)=(select convert(varchar,max(fromdate),103)  from EmpLocation where location=" + m_deptID.ToString() + " and fromdate<getdate())order by id ";
-            DataSet objDS3 = new DataSet();
-            objDS3 = objGenFun.execute_dataset("CHECK1", strGetwl);
+            DataSet objDS3 = objGenFun.execute_dataset("CHECK1", strGetwl);
             int h_COUNT3 = objDS3.Tables["CHECK1"].Rows.Count;
             if (h_COUNT3 > 0)
             {
