@@ -18,7 +18,6 @@ namespace VelviRa
         DataTable dt = new DataTable();
         DataTable dt2 = new DataTable();
         bool flag;
-        bool x;
         protected static string ReCaptcha_Key = ConfigurationManager.AppSettings["reCaptchaSiteKey"];
         protected static string ReCaptcha_Secret = ConfigurationManager.AppSettings["reCaptchaSecretKey"];
         
@@ -145,7 +144,7 @@ namespace VelviRa
                     if (Convert.ToInt32(objgen.execute_dataset("STUDENT_EXAM_BPT", "SELECT count(*) AS NUM FROM STUDENT_EXAM_BPT_TB INNER JOIN   " +
                      " STUDENT_EXAM_MASTER ON STUDENT_EXAM_MASTER.EXAM_ID=STUDENT_EXAM_BPT_TB.EXAM_ID WHERE S_REGNO='" + reg + "'").Tables[0].Rows[0]["NUM"]) > 0)
                     {
-                        BINDEXAM_BTP();
+                        BINDEXAM_BPT();
                         ddlcourse.SelectedValue = "C07";
                     }
                     else
@@ -174,7 +173,7 @@ namespace VelviRa
                 case "C11":
                 case "C14":
                 case "C15":
-                    if (Convert.ToInt32(objgen.execute_dataset("STUDENT_EXAM_MPT", "SELECT count(*) AS NUM FROM STUDENT_EXAM_HUMBIO_TB INNER JOIN " +
+                    if (Convert.ToInt32(objgen.execute_dataset("STUDENT_EXAM_HUMBIO", "SELECT count(*) AS NUM FROM STUDENT_EXAM_HUMBIO_TB INNER JOIN " +
                          " STUDENT_EXAM_MASTER ON STUDENT_EXAM_MASTER.EXAM_ID=STUDENT_EXAM_HUMBIO_TB.EXAM_ID WHERE S_REGNO='" + reg + "'").Tables[0].Rows[0]["NUM"]) > 0)
                     {
                         BINDEXAM_HUMBIO();
@@ -533,12 +532,12 @@ namespace VelviRa
                 ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to show Student Result due to " + HttpUtility.JavaScriptStringEncode(ex.Message) + "')", true);
             }
         }
-        void BINDEXAM_BTP()
+        void BINDEXAM_BPT()
         {
             try
             {
                 strsql = "SELECT DISTINCT(STUDENT_EXAM_BPT_TB.EXAM_ID),  EXAM_NAME,S_REGNO,S_NAME,EXAM_INS,EXAM_COURSE,EXAM_BATCH from STUDENT_EXAM_BPT_TB INNER JOIN STUDENT_EXAM_MASTER ON STUDENT_EXAM_BPT_TB.EXAM_ID = STUDENT_EXAM_MASTER.EXAM_ID  where S_REGNO='" + SafeSql(txtRegNo.Text.Trim()) + "'";
-                dt = objgen.execute_dataset("STUDENT_BSC_MASTER", strsql).Tables[0];
+                dt = objgen.execute_dataset("STUDENT_BPT_MASTER", strsql).Tables[0];
                 if (dt.Rows.Count > 0)
                 {
                     dtbpt.DataSource = dt;
@@ -628,13 +627,12 @@ namespace VelviRa
                         {
                             if (col <= 23)
                             {
-                                x = false;
                                 dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
                                 dr2["UM"] = dt2.Rows[j][col + 1].ToString().Trim();
                                 dr2["TH_I"] = dt2.Rows[j][col + 2].ToString().Trim();
                                 dr2["TH_TTL"] = dt2.Rows[j][col + 3].ToString().Trim();
-                                x = dt2.Rows[j][col + 4].ToString().Length > 10;
-                                if (x)
+                                bool noPractical = dt2.Rows[j][col + 4].ToString().Length > 10;
+                                if (noPractical)
                                 {
                                     dr2["PRA"] = dr2["PRA_I"] = dr2["PRA_TTL"] = "";
                                 }
@@ -667,9 +665,7 @@ namespace VelviRa
                 DataTable dt4 = new DataTable();
                 dt4.Columns.Add("GTTL", typeof(String));
                 dt4.Columns.Add("REMARKS", typeof(String));
-                DataRow dr4 = null;
-
-                dr4 = dt4.NewRow();
+                DataRow dr4 = dt4.NewRow();
                 dr4["GTTL"] = dt2.Rows[0]["GRANDTOTAL"].ToString();
                 dr4["REMARKS"] = dt2.Rows[0]["REMARKS"].ToString();
 
@@ -717,13 +713,12 @@ namespace VelviRa
                         {
                             if (col <= 15)
                             {
-                                x = false;
                                 dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
                                 dr2["UM"] = dt2.Rows[j][col + 1].ToString().Trim();
                                 dr2["TH_I"] = dt2.Rows[j][col + 2].ToString().Trim();
                                 dr2["TH_TTL"] = dt2.Rows[j][col + 3].ToString().Trim();
-                                x = dt2.Rows[j][col + 4].ToString().Length > 10;
-                                if (x)
+                                bool noPractical = dt2.Rows[j][col + 4].ToString().Length > 10;
+                                if (noPractical)
                                 {
                                     dr2["PRA"] = dr2["PRA_I"] = dr2["PRA_TTL"] = "";
                                 }
@@ -756,9 +751,7 @@ namespace VelviRa
                 DataTable dt4 = new DataTable();
                 dt4.Columns.Add("GTTL", typeof(String));
                 dt4.Columns.Add("REMARKS", typeof(String));
-                DataRow dr4 = null;
-
-                dr4 = dt4.NewRow();
+                DataRow dr4 = dt4.NewRow();
                 dr4["GTTL"] = dt2.Rows[0]["GRANDTOTAL"].ToString();
                 dr4["REMARKS"] = dt2.Rows[0]["REMARKS"].ToString();
 
@@ -802,13 +795,12 @@ namespace VelviRa
                     {
                         if (col <= 26)
                         {
-                            x = false;
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
                             dr2["TH"] = dt2.Rows[j][col + 1].ToString().Trim();
                             dr2["TH_I"] = dt2.Rows[j][col + 2].ToString().Trim();
                             dr2["TH_TTL"] = dt2.Rows[j][col + 3].ToString().Trim();
-                            x = dt2.Rows[j][col + 4].ToString().Length > 10;
-                            if (x)
+                            bool noPractical = dt2.Rows[j][col + 4].ToString().Length > 10;
+                            if (noPractical)
                             {
                                 dr2["PRA"] = dr2["PRA_I"] = dr2["PRA_TTL"] = "";
                             }
@@ -841,9 +833,7 @@ namespace VelviRa
             DataTable dt4 = new DataTable();
             dt4.Columns.Add("GTTL", typeof(String));
             dt4.Columns.Add("REMARKS", typeof(String));
-            DataRow dr4 = null;
-
-            dr4 = dt4.NewRow();
+            DataRow dr4 = dt4.NewRow();
             dr4["GTTL"] = dt2.Rows[0]["GRANDTOTAL"].ToString();
             dr4["REMARKS"] = dt2.Rows[0]["REMARKS"].ToString();
 
@@ -884,13 +874,12 @@ namespace VelviRa
                     {
                         if (col <= 7)
                         {
-                            x = false;
                             dr2["SUBJECT"] = dt2.Rows[j][col].ToString().Trim();
                             dr2["TH"] = dt2.Rows[j][col + 1].ToString().Trim();
                             dr2["TH_I"] = dt2.Rows[j][col + 2].ToString().Trim();
                             dr2["TH_TTL"] = dt2.Rows[j][col + 3].ToString().Trim();
-                            x = dt2.Rows[j][col + 4].ToString().Length > 10;
-                            if (x)
+                            bool noPractical = dt2.Rows[j][col + 4].ToString().Length > 10;
+                            if (noPractical)
                             {
                                 dr2["PRA"] = dr2["PRA_I"] = dr2["PRA_TTL"] = "";
                             }
@@ -937,9 +926,7 @@ namespace VelviRa
             DataTable dt4 = new DataTable();
             dt4.Columns.Add("GTTL", typeof(String));
             dt4.Columns.Add("REMARKS", typeof(String));
-            DataRow dr4 = null;
-
-            dr4 = dt4.NewRow();
+            DataRow dr4 = dt4.NewRow();
             dr4["GTTL"] = dt2.Rows[0]["GRANDTOTAL"].ToString();
             dr4["REMARKS"] = dt2.Rows[0]["REMARKS"].ToString();
 
@@ -1038,8 +1025,7 @@ namespace VelviRa
                     dtSubj.DataBind();
                     divShow("SubjectWise");
                     lbreg.Text = dt.Rows[0]["REGNO"].ToString();
-                    DataTable dtName = new DataTable();
-                    dtName = objgen.execute_dataset("NAME", "SELECT S_NAME FROM STUDENT_EXAM_HUMBIO_TB WHERE S_REGNO='" + dt.Rows[0]["REGNO"].ToString() + "'").Tables[0];
+                    DataTable dtName = objgen.execute_dataset("NAME", "SELECT S_NAME FROM STUDENT_EXAM_HUMBIO_TB WHERE S_REGNO='" + dt.Rows[0]["REGNO"].ToString() + "'").Tables[0];
                     lbname.Text = dtName.Rows.Count>0? dtName.Rows[0]["S_NAME"].ToString():"";
                     if(lbname.Text=="")
                     {
