@@ -124,10 +124,10 @@ namespace VelviRa
         }
 
         /// <summary>
-        ///    /// delete/update/insert records
+        /// delete/update/insert records
         /// </summary>
         /// <param name="strsql"></param> 
-        /// <returns></returns
+        /// <returns></returns>
         public int execute_non_query(string strSql)
         {
             int n = 0;
@@ -135,7 +135,7 @@ namespace VelviRa
             try
             {
                 cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-                n = cmdGen.ExecuteNonQuery();
+                cmdGen.ExecuteNonQuery();
                 cmdGen.Dispose();
                 cmdGen = new SqlCommand(strSql, conGen);
                 n = cmdGen.ExecuteNonQuery();
@@ -193,7 +193,7 @@ namespace VelviRa
         {
             Conn_Open();
             cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            int n = cmdGen.ExecuteNonQuery();
+            cmdGen.ExecuteNonQuery();
             cmdGen.Dispose();
             SqlDataReader dtrGen;
             cmdGen = new SqlCommand(sqlStr, conGen);
@@ -211,7 +211,7 @@ namespace VelviRa
         {
             Conn_Open();
             cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            int n = cmdGen.ExecuteNonQuery();
+            cmdGen.ExecuteNonQuery();
             cmdGen.Dispose();
             SqlDataReader dtrGen;
             cmd.CommandText = sqlStr;
@@ -228,9 +228,6 @@ namespace VelviRa
         /// <returns></returns>
         public SqlDataReader ExecuteSPDataFact(string storedProcedureName, object[] Vars)
         {
-            string[] par;
-            par = new string[50];
-
             try
             {
                 Conn_Str();
@@ -240,18 +237,12 @@ namespace VelviRa
                 Command.Connection.Open();
 
                 SqlCommandBuilder.DeriveParameters(Command);
-                SqlParameterCollection ParameterCollection = Command.Parameters;
-
                 int i = 0;
-                ParameterCollection TempParameterCollection =
-                new ParameterCollection();
-
                 foreach (SqlParameter Parameter in Command.Parameters)
                 {
                     if (Parameter.Direction == ParameterDirection.Input ||
                     Parameter.Direction == ParameterDirection.InputOutput)
                     {
-                        par[i] = Parameter.ParameterName;
                         Parameter.Value = Vars[i];
                         i++;
                     }
@@ -284,7 +275,7 @@ namespace VelviRa
             try
             {
                 cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-                int n = cmdGen.ExecuteNonQuery();
+                cmdGen.ExecuteNonQuery();
                 cmdGen.Dispose();
                 SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
                 dAdp.SelectCommand.CommandTimeout = 120;
@@ -306,7 +297,7 @@ namespace VelviRa
             try
             {
                 cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-                int n = cmdGen.ExecuteNonQuery();
+                cmdGen.ExecuteNonQuery();
                 cmdGen.Dispose();
                 SqlDataAdapter dAdp = new SqlDataAdapter(strSql, conGen);
                 dAdp.SelectCommand.CommandTimeout = 120;
@@ -358,9 +349,9 @@ namespace VelviRa
             }
         }
 
-        /// <summary
+        /// <summary>
         /// CONVERTS DATA READER TO DATA SET
-        /// </summary
+        /// </summary>
         /// <param name="reader"></param>
         /// <returns></returns>
         public static DataSet convertDataReaderToDataSet(SqlDataReader reader)
@@ -411,9 +402,9 @@ namespace VelviRa
         }
 
 
-        /// <summary
+        /// <summary>
         /// executes an sql query and return the value
-        /// </summary
+        /// </summary>
         /// <param name="strSql"></param>
         /// <returns></returns>
         public int execute_scalar(string strSql)
@@ -423,7 +414,7 @@ namespace VelviRa
             try
             {
                 cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-                ret = cmdGen.ExecuteNonQuery();
+                cmdGen.ExecuteNonQuery();
                 cmdGen.Dispose();
                 cmdGen = new SqlCommand(strSql, conGen);
                 ret = Convert.ToInt32(cmdGen.ExecuteScalar());
@@ -435,9 +426,9 @@ namespace VelviRa
             return (ret);
         }
 
-        /// <summary
+        /// <summary>
         /// executes an sql query and return the value
-        /// </summary
+        /// </summary>
         /// <param name="strSql"></param>
         /// <returns></returns>
         public int execute_scalar_DATEFIRST(string strSql)
@@ -447,7 +438,7 @@ namespace VelviRa
             try
             {
                 cmdGen = new SqlCommand("SET DATEFIRST 1 ", conGen);
-                ret = cmdGen.ExecuteNonQuery();
+                cmdGen.ExecuteNonQuery();
                 cmdGen.Dispose();
                 cmdGen = new SqlCommand(strSql, conGen);
                 ret = Convert.ToInt32(cmdGen.ExecuteScalar());
@@ -458,9 +449,9 @@ namespace VelviRa
             }
             return (ret);
         }
-        /// <summary
+        /// <summary>
         /// returns the next id of the specified fields
-        /// </summary
+        /// </summary>
         /// <param name="fldName"></param>
         /// <param name="tlbName"></param>
         /// <returns></returns>
@@ -486,9 +477,9 @@ namespace VelviRa
             return (n);
         }
 
-        /// <summary
+        /// <summary>
         /// returns the next string id
-        /// </summary
+        /// </summary>
         /// <param name="txtField"></param>
         /// <param name="tlbName"></param>
         /// <param name="fldName"></param>
@@ -535,8 +526,6 @@ namespace VelviRa
             long fldVal = 0;
             string retVal = "";
             string myVal = "";
-            string newVal = txtField.Trim().ToUpper();
-            int i = 0;
             string code = txtField.Substring(0, m_ini_char);
             cmdGen = new SqlCommand("SELECT [" + tblField + "] FROM [" + tblName + "] WHERE [" + tblField + "] LIKE @CODE + '[0-9]%'", conGen);
             cmdGen.Parameters.AddWithValue("@CODE", code);
@@ -699,10 +688,10 @@ namespace VelviRa
         }
 
         /// <summary>
-        /// Word for unitry digit
+        /// Word for units digit
         /// </summary>
         /// <param name="nNumber"></param>
-        /// <returns>Word Value for untry digit</returns>
+        /// <returns>Word Value for units digit</returns>
         private string GetLessThanTwentyWord(Int64 nNumber)
         {
             string r = "";
@@ -821,11 +810,9 @@ namespace VelviRa
 
         public bool isDate(string dateString, string dateformat)
         {
-            DateTime tempDate;
-            tempDate = new DateTime();
             try
             {
-                tempDate = DateTime.ParseExact(dateString, dateformat, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
+                DateTime.ParseExact(dateString, dateformat, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
                 return true;
             }
             catch (Exception dateException)
@@ -839,7 +826,7 @@ namespace VelviRa
             string sqlstr = "select key_data from sft_key_kettings where key_field='DISCOUNT_BY'";
             Conn_Open();
             cmdGen = new SqlCommand("SET DATEFORMAT DMY", conGen);
-            int n = cmdGen.ExecuteNonQuery();
+            cmdGen.ExecuteNonQuery();
             cmdGen.Dispose();
             Conn_Close();
 
