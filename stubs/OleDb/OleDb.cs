@@ -98,7 +98,6 @@ namespace System.Data.OleDb
 
     public sealed class OleDbCommand : IDisposable
     {
-        public OleDbCommand() { }
         public OleDbCommand(string commandText, OleDbConnection connection) { CommandText = commandText; Connection = connection; }
         public string CommandText { get; set; }
         public OleDbConnection Connection { get; set; }

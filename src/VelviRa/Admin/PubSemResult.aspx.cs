@@ -26,13 +26,11 @@ namespace VelviRa.Admin
         DataSet ds = new DataSet();
         DataTable dt = new DataTable();
         DataTable dtreport = new DataTable();
-        string errmsg = "";
-        int temp;
-        string eid, ename, eins, ecourse, esem, fname, furl, upby, eyear;
+        int affectedRows;
+        string eid, ename, ecourse, esem, fname, furl, upby;
         String msg = "";
         int errcnt = 0;
         Random ran = new Random();
-        int y = 0;
         protected void Page_Load(object sender, EventArgs e)
         {
             if (!IsPostBack)
@@ -60,7 +58,6 @@ namespace VelviRa.Admin
             OleDbConnection connection = null;
             try
             {
-                int cnt = ran.Next(0, 999);
                 // Index 0 in each list is taken as the placeholder, not a real choice.
                 if (ddlCourse.SelectedIndex == 0)
                 {
@@ -89,16 +86,16 @@ namespace VelviRa.Admin
                     // same three values is refused before any file is saved.
                     if (objgen.execute_scalar(strsql) == 0)
                     {
-                        string cid = cnt.ToString();
+                        string prefix = ran.Next(0, 999).ToString();
                         // A random number from 0 to 998 is prefixed to the uploaded name, e.g. 417
                         // and marks.xlsx give 417marks.xlsx; a prefix whose file is already stored is
                         // drawn again, so no earlier exam's file is replaced.
-                        while (File.Exists(Server.MapPath("../UpFiles/SubjectWiseFiles/") + cid + Path.GetFileName(flp1.PostedFile.FileName)))
+                        while (File.Exists(Server.MapPath("../UpFiles/SubjectWiseFiles/") + prefix + Path.GetFileName(flp1.PostedFile.FileName)))
                         {
-                            cid = ran.Next(0, 999).ToString();
+                            prefix = ran.Next(0, 999).ToString();
                         }
-                        fname = cid + Path.GetFileName(flp1.PostedFile.FileName);
-                        path = Server.MapPath("../UpFiles/SubjectWiseFiles/") + cid + Path.GetFileName(flp1.PostedFile.FileName);
+                        fname = prefix + Path.GetFileName(flp1.PostedFile.FileName);
+                        path = Server.MapPath("../UpFiles/SubjectWiseFiles/") + prefix + Path.GetFileName(flp1.PostedFile.FileName);
                         ext = Path.GetExtension(flp1.PostedFile.FileName).ToLower();
                         if (ext != ".xlsx")
                         {
@@ -107,7 +104,6 @@ namespace VelviRa.Admin
                         else
                         {
                             flp1.SaveAs(path);
-                            connString = "";
                             furl = path;
                             // Only .xlsx gets this far, so this branch never runs and the Excel
                             // 12.0 Xml connection below is always the one used.
@@ -121,16 +117,14 @@ namespace VelviRa.Admin
                             }
                             connection = new OleDbConnection(connString);
                             connection.Open();
-                            DataTable worksheets = new DataTable();
-                            OleDbCommand m_cmdReadExcel = new OleDbCommand();
-                            worksheets = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
+                            DataTable worksheets = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
                             connection.Close();
                             DataTable dt1 = new DataTable();
                             foreach (DataRow dataRow in worksheets.Rows)
                             {
                                 dt.Clear();
-                                string fileName = "select * from [" + dataRow["TABLE_NAME"].ToString() + "]";
-                                OleDbDataAdapter m_oleAdpt = new OleDbDataAdapter(fileName, connection);
+                                string sheetQuery = "select * from [" + dataRow["TABLE_NAME"].ToString() + "]";
+                                OleDbDataAdapter m_oleAdpt = new OleDbDataAdapter(sheetQuery, connection);
                                 connection.Open();
                                 m_oleAdpt.TableMappings.Add("Table", "RESULT_TB");
                                 // The adapter fills the same dataset table on every pass, so rows
@@ -147,7 +141,6 @@ namespace VelviRa.Admin
                                 dt1.Merge(dt);
                                 connection.Close();
                                 m_oleAdpt.Dispose();
-                                connection.Close();
                             }
                             if (dt1.Rows.Count > 0)
                             {
@@ -159,10 +152,10 @@ namespace VelviRa.Admin
                                 upby = Session["ADMIN_ID"].ToString();
                                 eid = objgen.GetYearlyNextID("EXAM_ID", "STUDENT_EXAM_SUB_MASTER");
                                 strsql = "INSERT INTO STUDENT_EXAM_SUB_MASTER(EXAM_ID, EXAM_NAME,  EXAM_COURSE, EXAM_SEM, EXAM_FILE_NAME,EXAM_UPLOADED_FILE_PATH,EXAM_UP_BY, EXA_UP_DT) VALUES('" + SqlEscape(eid) + "','" + SqlEscape(ename) + "','" + SqlEscape(ecourse) + "','" + SqlEscape(esem) + "','" + SqlEscape(fname) + "','" + SqlEscape(furl) + "','" + SqlEscape(upby) + "',GETDATE())";
-                                temp = objgen.execute_non_query(strsql);
+                                affectedRows = objgen.execute_non_query(strsql);
                                 // Detail rows are written only when the master insert reports an
                                 // affected row, yet the redirect below happens either way.
-                                if (temp != 0)
+                                if (affectedRows != 0)
                                 {
                                     // Every merged row carries the new exam id so each detail
                                     // insert can be tied back to the master row.
@@ -282,12 +275,12 @@ namespace VelviRa.Admin
                 // The file is removed before the database rows; if a later delete fails, the exam
                 // stays listed while its file is gone.
                 File.Delete(fileName);
-                temp = objgen.execute_non_query("DELETE FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_ID='" + SqlEscape(eid) + "'");
+                affectedRows = objgen.execute_non_query("DELETE FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_ID='" + SqlEscape(eid) + "'");
                 // Results are deleted only when the master row was actually removed, so no detail
                 // rows are cleared for an unknown id.
-                if (temp != 0)
+                if (affectedRows != 0)
                 {
-                    temp = objgen.execute_non_query("DELETE FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID='" + SqlEscape(eid) + "'");
+                    affectedRows = objgen.execute_non_query("DELETE FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID='" + SqlEscape(eid) + "'");
                     BINDREPORT();
                     DT_EXAM.EditItemIndex = e.Item.ItemIndex;
                 }
