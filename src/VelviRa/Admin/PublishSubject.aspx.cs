@@ -9,12 +9,10 @@ namespace VelviRa.Admin
 {
     public partial class PublishSubject : System.Web.UI.Page
     {
-        string path, connString, ext, strsql, errmsg;
-        int temp;
+        string path, strsql;
 
         DBFunctions objgen = new DBFunctions();
         FillControl objfillctrl = new FillControl();
-        DataSet ds = new DataSet();
         DataTable dt = new DataTable();
 
         private static string SqlText(string value)
@@ -36,18 +34,17 @@ namespace VelviRa.Admin
             if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
             {
                 DataRowView rowView = e.Item.DataItem as DataRowView;
-                string f1 = (rowView["EXAM_ID"].ToString());
-                string f2 = (rowView["SUBID"].ToString());
-                strsql = "SELECT STUDENT_EXAM_SUB_FILE.SUBCODE,STUDENT_EXAM_SUB_FILE.SUBPATH FROM STUDENT_EXAM_SUB_DETAIL INNER JOIN STUDENT_EXAM_SUB_FILE ON STUDENT_EXAM_SUB_DETAIL.SUBID=STUDENT_EXAM_SUB_FILE.SUBID WHERE STUDENT_EXAM_SUB_DETAIL.EXAM_ID='" + SqlText(f1) + "' AND STUDENT_EXAM_SUB_FILE.SUBID='" + SqlText(f2) + "'";
-                DataTable dt = new DataTable();
-                dt = objgen.execute_dataset("assa", strsql).Tables[0];
-                Literal lt = (Literal)e.Item.FindControl("lit1") as Literal;
-                string res1 = "";
+                string examId = rowView["EXAM_ID"].ToString();
+                string subId = rowView["SUBID"].ToString();
+                strsql = "SELECT STUDENT_EXAM_SUB_FILE.SUBCODE,STUDENT_EXAM_SUB_FILE.SUBPATH FROM STUDENT_EXAM_SUB_DETAIL INNER JOIN STUDENT_EXAM_SUB_FILE ON STUDENT_EXAM_SUB_DETAIL.SUBID=STUDENT_EXAM_SUB_FILE.SUBID WHERE STUDENT_EXAM_SUB_DETAIL.EXAM_ID='" + SqlText(examId) + "' AND STUDENT_EXAM_SUB_FILE.SUBID='" + SqlText(subId) + "'";
+                DataTable dt = objgen.execute_dataset("STUDENT_EXAM_SUB_FILE", strsql).Tables[0];
+                Literal lt = e.Item.FindControl("lit1") as Literal;
+                string links = "";
                 for (int k = 0; k < dt.Rows.Count; k++)
                 {
-                    res1 = res1 + "<a href='" + dt.Rows[k]["SUBPATH"].ToString() + "' target='_blank'>" + dt.Rows[k]["SUBCODE"].ToString() + "</a>,";
+                    links = links + "<a href='" + dt.Rows[k]["SUBPATH"].ToString() + "' target='_blank'>" + dt.Rows[k]["SUBCODE"].ToString() + "</a>,";
                 }
-                lt.Text = res1.Length > 0 ? res1.Substring(0, res1.Length - 1) : "";
+                lt.Text = links.Length > 0 ? links.Substring(0, links.Length - 1) : "";
             }
         }
         private void BINDEXAM()
@@ -61,7 +58,7 @@ namespace VelviRa.Admin
             try
             {
                 string targetPath = "";
-                int value = 0;
+                int invalidFiles = 0;
                 strsql = "SELECT COUNT(*) FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID='" + SqlText(ddlExam.SelectedValue) + "' AND COURSE_NAME='" + SqlText(ddlCourse.SelectedValue) + "' AND SEM='" + SqlText(ddlsynum.SelectedValue) + "'";
                 if (objgen.execute_scalar(strsql) == 0)
                 {
@@ -79,17 +76,17 @@ namespace VelviRa.Admin
                             }
                             else
                             {
-                                value = value + 1;
+                                invalidFiles = invalidFiles + 1;
                             }
                         }
-                        if (value != 0)
+                        if (invalidFiles != 0)
                         {
                             ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('You have selected invalid file format. Unable to upload it.')", true);
                         }
                         else
                         {
                             //Insert begin here
-                            strsql = "INSERT INTO STUDENT_EXAM_SUB_DETAIL(EXAM_ID, COURSE_NAME, SEM) VALUES('" + SqlText(ddlExam.SelectedValue) + "','" + SqlText(ddlCourse.SelectedValue) + "','" + SqlText(ddlsynum.SelectedValue) + "')"; ;
+                            strsql = "INSERT INTO STUDENT_EXAM_SUB_DETAIL(EXAM_ID, COURSE_NAME, SEM) VALUES('" + SqlText(ddlExam.SelectedValue) + "','" + SqlText(ddlCourse.SelectedValue) + "','" + SqlText(ddlsynum.SelectedValue) + "')";
                             objgen.execute_non_query(strsql);
 
                             strsql = " SELECT SUBID FROM STUDENT_EXAM_SUB_DETAIL WHERE EXAM_ID = '" + SqlText(ddlExam.SelectedValue) + "' AND COURSE_NAME = '" + SqlText(ddlCourse.SelectedValue) + "' AND SEM = '" + SqlText(ddlsynum.SelectedValue) + "'";
@@ -105,12 +102,11 @@ namespace VelviRa.Admin
                             for (int k = 0; k < files.Count; k++)
                             {
                                 HttpPostedFile postedfile1 = files[k];
-                                string extension1 = Path.GetExtension(postedfile1.FileName);
                                 string filename = Path.GetFileNameWithoutExtension(postedfile1.FileName);
                                 string fileName1 = Path.GetFileName(postedfile1.FileName);
                                 string fl = Server.MapPath(path + "/") + fileName1;
                                 postedfile1.SaveAs(fl);
-                                strsql = "INSERT INTO STUDENT_EXAM_SUB_FILE(SUBID, SUBCODE, SUBPATH) VALUES('" + subid.ToString() + "','" + SqlText(filename) + "','" + SqlText(path + "/" + fileName1) + "')"; ;
+                                strsql = "INSERT INTO STUDENT_EXAM_SUB_FILE(SUBID, SUBCODE, SUBPATH) VALUES('" + subid.ToString() + "','" + SqlText(filename) + "','" + SqlText(path + "/" + fileName1) + "')";
                                 objgen.execute_non_query(strsql);
                             }
                             BINDREPORT();
@@ -134,11 +130,11 @@ namespace VelviRa.Admin
 
         protected void btncreate_ServerClick(object sender, EventArgs e)
         {
-            string mbserial_no = objgen.GetYearlyNextID("EXAM_ID", "STUDENT_EXAM_SUB_MASTER");
+            string examId = objgen.GetYearlyNextID("EXAM_ID", "STUDENT_EXAM_SUB_MASTER");
 
             if (objgen.execute_scalar("SELECT COUNT(*) FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_NAME='" + SqlText(txtename.Text.Trim()) + "'") == 0)
             {
-                strsql = "INSERT INTO STUDENT_EXAM_SUB_MASTER(EXAM_ID, EXAM_NAME, EXAM_UP_BY, EXA_UP_DT) VALUES('" + mbserial_no + "','" + SqlText(txtename.Text.Trim()) + "','" + Session["ADMIN_ID"].ToString() + "',GETDATE())";
+                strsql = "INSERT INTO STUDENT_EXAM_SUB_MASTER(EXAM_ID, EXAM_NAME, EXAM_UP_BY, EXA_UP_DT) VALUES('" + examId + "','" + SqlText(txtename.Text.Trim()) + "','" + Session["ADMIN_ID"].ToString() + "',GETDATE())";
                 objgen.execute_non_query(strsql);
                 txtename.Text = "";
                 BINDEXAM();
