@@ -34,10 +34,10 @@ namespace VelviRa.Admin
 
                 if (!String.IsNullOrEmpty(Request.QueryString["rptid"]))
                 {
-                    Session["EXAM_ID"] = Convert.ToString(Request.QueryString["rptid"]);
+                    Session["EXAM_ID"] = Request.QueryString["rptid"];
                     if (Session["EXAM_ID"].ToString().Contains("/"))
                     {
-                        if (Convert.ToInt32(objgen.execute_scalar("SELECT COUNT(EXAM_ID) FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_ID='" + SqlText(Session["EXAM_ID"].ToString()) + "'")) == 0)
+                        if (objgen.execute_scalar("SELECT COUNT(EXAM_ID) FROM STUDENT_EXAM_SUB_MASTER WHERE EXAM_ID='" + SqlText(Session["EXAM_ID"].ToString()) + "'") == 0)
                         {
                             ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Invalid Exam ID'); window.location.href='../Admin/Dashboard.aspx'", true);
                         }
@@ -45,7 +45,7 @@ namespace VelviRa.Admin
                     }
                     else
                     {
-                        if (Convert.ToInt32(objgen.execute_scalar("SELECT COUNT(EXAM_ID) FROM STUDENT_EXAM_MASTER WHERE EXAM_ID='" + SqlText(Session["EXAM_ID"].ToString()) + "'")) == 0)
+                        if (objgen.execute_scalar("SELECT COUNT(EXAM_ID) FROM STUDENT_EXAM_MASTER WHERE EXAM_ID='" + SqlText(Session["EXAM_ID"].ToString()) + "'") == 0)
                         {
                             ScriptManager.RegisterClientScriptBlock(this, GetType(), "alertMessage", "alert('Invalid Exam ID'); window.location.href='../Admin/Dashboard.aspx'", true);
                         }
@@ -127,7 +127,7 @@ namespace VelviRa.Admin
                 lbexname.Text = dts.Rows[0]["EXAM_NAME"].ToString();
                 lbexdetail.Text = "Institute: " + dts.Rows[0]["INSTNAME"].ToString() + ", Course: " + dts.Rows[0]["CNAME"].ToString() + ", Batch: " + dts.Rows[0]["BNAME"].ToString() + ", Examination Year: " + dts.Rows[0]["EXAM_YEAR"].ToString() + ", Uploaded By: " + dts.Rows[0]["UP_BY"].ToString() + ", Dated On: " + dts.Rows[0]["EXA_UP_DT"].ToString();
 
-                string course = objgen.execute_dataset("STUDNET_EXAM_MASTER", "SELECT EXAM_COURSE FROM STUDENT_EXAM_MASTER WHERE EXAM_ID='" + SqlText(v) + "'").Tables[0].Rows[0]["EXAM_COURSE"].ToString();
+                string course = objgen.execute_dataset("STUDENT_EXAM_MASTER", "SELECT EXAM_COURSE FROM STUDENT_EXAM_MASTER WHERE EXAM_ID='" + SqlText(v) + "'").Tables[0].Rows[0]["EXAM_COURSE"].ToString();
 
                 if (course != null)
                 {
@@ -297,8 +297,8 @@ namespace VelviRa.Admin
             {
                 strsql = " SELECT ROW_NUMBER() OVER(ORDER BY ID ASC) as Sln,* FROM STUDENT_EXAM_MPT_TB "
                     + " where EXAM_ID='" + SqlText(Session["EXAM_ID"].ToString().Trim()) + "'";
-                dt = objgen.execute_dataset("STUDENT_EXAM_MSC", strsql).Tables[0];
-                ds = objgen.execute_dataset("STUDENT_EXAM_MSC", strsql);
+                dt = objgen.execute_dataset("STUDENT_EXAM_MPT", strsql).Tables[0];
+                ds = objgen.execute_dataset("STUDENT_EXAM_MPT", strsql);
                 ViewState["ds"] = ds;
                 dtall.DataSource = dt;
                 dtall.DataBind();
@@ -324,12 +324,12 @@ namespace VelviRa.Admin
         }
         protected void lnkexp_Click(object sender, EventArgs e)
         {
-            DataSet excelDataSet = ((DataSet)ViewState["ds"]);
-            DataSet excelname = ((DataSet)ViewState["dsname"]);
+            DataSet excelDataSet = (DataSet)ViewState["ds"];
+            DataSet excelname = (DataSet)ViewState["dsname"];
             string fname = excelname.Tables[0].Rows[0]["EXAM_NAME"].ToString().Replace("/", "_").Replace(";", "_").Replace(":", "_").Replace(" ", "_") + "_" + excelname.Tables[0].Rows[0]["CNAME"].ToString().Replace("/", "_") + (excelname.Tables[0].Columns.Contains("EXAM_YEAR") ? excelname.Tables[0].Rows[0]["EXAM_YEAR"].ToString() : "");
             if (excelDataSet.Tables[0].Rows.Count > 0)
             {
-                GridViewExportUtil.ExportFromDs(fname.ToString() + ".xls", excelDataSet);
+                GridViewExportUtil.ExportFromDs(fname + ".xls", excelDataSet);
             }
         }
     }
