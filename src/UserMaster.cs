@@ -10,7 +10,7 @@ public class UserMaster
     string _connStr;
     public UserMaster()
     {
-        _connStr = ConfigurationManager.ConnectionStrings["conStr"].ConnectionString.ToString();
+        _connStr = ConfigurationManager.ConnectionStrings["conStr"].ConnectionString;
     }
 
     public DataSet GetUserDetail(string userName, string password)

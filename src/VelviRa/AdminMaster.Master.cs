@@ -19,7 +19,7 @@ namespace VelviRa
                 {
                     loginUrl = "/Admin/AdminLogin.aspx";
                 }
-                else if (IsPostBack == false)
+                else if (!IsPostBack)
                 {
                     lbuser.Text = Session["ADMIN_ID"].ToString() + " : " + Session["ADMIN_NAME"].ToString();
                 }
