@@ -992,7 +992,7 @@ public class CGenFunctions
             }
 
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return "";
         }
@@ -1018,7 +1018,7 @@ public class CGenFunctions
             }
 
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return "";
         }
@@ -1042,7 +1042,7 @@ public class CGenFunctions
                 return "";
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return "";
         }
@@ -1066,7 +1066,7 @@ public class CGenFunctions
                 return "";
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return "";
         }
@@ -1185,7 +1185,7 @@ public class CGenFunctions
             objGenFun.execute_scalar(strGetwl);
             return true;
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return false;
         }

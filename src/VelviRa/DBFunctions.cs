@@ -251,7 +251,7 @@ namespace VelviRa
                 SqlDataReader res = Command.ExecuteReader(CommandBehavior.CloseConnection);
                 return (res);
             }
-            catch (Exception ErrorException)
+            catch (Exception)
             {
                 if (conGen != null && conGen.State == ConnectionState.Open)
                 {
@@ -815,7 +815,7 @@ namespace VelviRa
                 DateTime.ParseExact(dateString, dateformat, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
                 return true;
             }
-            catch (Exception dateException)
+            catch (Exception)
             {
                 return false;
             }

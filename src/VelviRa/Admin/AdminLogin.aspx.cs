@@ -29,7 +29,7 @@ namespace VelviRa.Admin
                     lberr.Text = "Invalid User ID or Password.";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 lberr.Text = "Unable to login. Please try again.";
             }

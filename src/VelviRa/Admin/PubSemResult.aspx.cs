@@ -285,7 +285,7 @@ namespace VelviRa.Admin
                     DT_EXAM.EditItemIndex = e.Item.ItemIndex;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 ScriptManager.RegisterClientScriptBlock(this, this.GetType(), "alertMessage", "alert('Unable to delete Exam.')", true);
             }

@@ -170,7 +170,7 @@ namespace VelviRa.Admin
                     DT_EXAM.Visible = false;
                 }
             }
-            catch (Exception e1)
+            catch (Exception)
             {
 
             }
