@@ -117,7 +117,7 @@ public sealed class TdsOut
         }
         if ((d.Contains("FLOAT") || d.Contains("REAL") || d.Contains("DOUB")) && allNum) return (CT.Flt, 0);
         if ((d.Contains("DATE") || d.Contains("TIME")) && vals.All(v => Funcs.ParseIso(v) != null)) return (CT.Dt, 0);
-        bool max = vals.Any(v => v is string s && s.Length > 4000) ? true : false;
+        bool max = vals.Any(v => v is string s && s.Length > 4000);
         if (TSql.TypeKind(d) == 'T' || vals.Count == 0) return (max ? CT.Max : CT.Str, 0);
         if (allLong) return (fits32 ? CT.Int : CT.Big, 0);
         if (allNum) return (CT.Flt, 0);
